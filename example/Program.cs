@@ -8,6 +8,7 @@ static class Program
         switch (args.Length > 0 ? args[0] : "")
         {
             case "salsa": SalsaExample.Run(); return 0;
+            case "analytics": AnalyticsExample.Run(); return 0;
             default:
                 Console.Error.WriteLine("usage: dotnet run --project example -- salsa|analytics|ads");
                 return 1;

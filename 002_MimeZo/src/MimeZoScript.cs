@@ -7,6 +7,7 @@ using System.Threading;
 
 using System.Collections.Generic;
 using System.Linq;
+using SimpleJSON;
 
 namespace MimeZo
 {
@@ -504,9 +505,8 @@ namespace MimeZo
 			JSONNode jobj = JSON.Parse(query);
 			string token = (string)jobj["Token"];
 
-			// Time is read through a float and then truncated to long.
-			float tempTime = jobj["Time"].AsFloat;
-			tempData.sessionStartTime = (long)tempTime;
+			// Time is written unquoted; like SceneTime it is read as text and parsed as a long.
+			tempData.sessionStartTime = long.Parse((string)jobj["Time"]);
 
 			tempData.sessionToken = token;
 

@@ -97,6 +97,7 @@ namespace UnityEngine
         public static string version = "1.0";
         public static string identifier = "com.example.game";
         public static string persistentDataPath = Path.Combine(Path.GetTempPath(), "game-data");
+        public static SystemLanguage systemLanguage = SystemLanguage.English;
         /// <summary>The URLs opened, in order, so a reader can see them.</summary>
         public static readonly List<string> openedUrls = new List<string>();
         public static void OpenURL(string url)
@@ -105,6 +106,8 @@ namespace UnityEngine
             Debug.Log("OpenURL " + url);
         }
     }
+
+    public enum SystemLanguage { English, French, German, Spanish, Unknown }
 
     public static class Debug
     {
