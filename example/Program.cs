@@ -9,6 +9,7 @@ static class Program
         {
             case "salsa": SalsaExample.Run(); return 0;
             case "analytics": AnalyticsExample.Run(); return 0;
+            case "ads": AdsExample.Run(); return 0;
             default:
                 Console.Error.WriteLine("usage: dotnet run --project example -- salsa|analytics|ads");
                 return 1;

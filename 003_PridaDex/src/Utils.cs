@@ -429,7 +429,7 @@ namespace PridaDex
         /// Word-wraps text to about numberOfChars per line and at most numberOfLines lines. Wrapped
         /// lines begin with lineIndent, and paraEnding is added only when the text is cut short.
         /// </summary>
-        public static String ParagraphString(string inputString, int numberOfChars, int numberOfLines, string lineIndent, string paraEnding = "")
+        public static String ParagraphString(string inputString, int numberOfChars, int numberOfLines, string lineIndent = "", string paraEnding = "")
         {
             int lineCount = 0;
 

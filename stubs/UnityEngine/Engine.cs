@@ -19,7 +19,8 @@ namespace UnityEngine
         /// <summary>Empties the scene and sets the clocks back to zero.</summary>
         public static void Reset()
         {
-            roots.Clear(); behaviours.Clear(); coroutines.Clear();
+            foreach (GameObject root in roots.ToArray()) Object.Destroy(root);
+            behaviours.Clear(); coroutines.Clear();
             Time.time = Time.realtimeSinceStartup = 0;
             Input.touches.Clear();
             Input.mouseButtonDown = false;
