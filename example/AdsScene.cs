@@ -5,6 +5,7 @@ using System.Threading;
 using PridaDex;
 using Stubs;
 using UnityEngine;
+using UnityEngine.Video;
 
 public static class AdsScene
 {
@@ -19,6 +20,11 @@ public static class AdsScene
         camera.transform.position = new Vector3(0, 0, -10);
         GameObject manager = new GameObject(Utils.OWNER_NAME + "AdManager");
         Child(manager, "ProgressNew").AddComponent<MeshRenderer>();
+        ObjectsManager screens = manager.AddComponent<ObjectsManager>();
+        screens.interstitialScreen = new GameObject("InterstitialScreen");
+        screens.interstitialScreen.AddComponent<VideoPlayer>();
+        screens.interstitialScreen.AddComponent<VideoAdCtrl>();
+        screens.interstitialScreen.SetActive(false);
         return manager.AddComponent<CentralAdManager>();
     }
 
@@ -43,7 +49,12 @@ public static class AdsScene
         GameObject box = Child(background, "InvisibleBox");
         foreach (string corner in new[] { "BottomLeft", "BottomRight", "TopLeft", "TopRight" })
             Child(box, corner).transform.localPosition = new Vector3(corner.EndsWith("Left") ? -0.5f : 0.5f, 0, corner.StartsWith("Top") ? 0.5f : -0.5f);
-        Child(background, "VideoClick").AddComponent<MeshCollider>().enabled = false;
+        Child(background, "VideoClick");
+        if (adType == AdsScript.AdType.In_App_Video)
+        {
+            background.AddComponent<VideoPlayer>();
+            background.AddComponent<VideoAdCtrl>();
+        }
         foreach (string text in new[] { "Title", "Action", "Description" }) Child(unit, text).AddComponent<TextMesh>();
         GameObject container = Child(unit, "AdContainer");
         Child(container, "AdImage").AddComponent<MeshRenderer>();
