@@ -32,6 +32,7 @@ static class AdsExample
             Console.WriteLine("Landing page opened: " + string.Join(", ", Application.openedUrls));
             RunVideo(server);
             RunInterstitial(server);
+            RunStore(server);
         }
     }
 
@@ -77,5 +78,43 @@ static class AdsExample
         Interstitial360Video video360 = new Interstitial360Video();
         video360.loadAd("interstitial-360");
         Console.WriteLine("360 interstitial (Android plugin only) loaded here: " + video360.isAdLoaded());
+    }
+
+    /// <summary>
+    /// On Android in VR: a gaze click on an ad whose landing page redirects to a market:// link opens the
+    /// store screen; its buttons turn the planes and install; then the web view zooms and closes.
+    /// </summary>
+    static void RunStore(StubServer server)
+    {
+        Application.platform = RuntimePlatform.Android;
+        CentralAdManager manager = AdsScene.Build(server);
+        manager.vrEnabled = true;
+        server.Answers["/getad/v1/"] = (200, "{\"image\": \"" + server.BaseUrl + "img/600x500.png\", \"lp\": \"" + server.BaseUrl + "market\"}");
+        Transform eye = Camera.main.transform;
+        eye.position = new Vector3(0, 0, -40);
+        AdsScene.Unit("StoreAd", AdsScript.AdType.In_App_Still, new Vector3(0, 0, -30));
+        ObjectsManager screens = manager.GetComponent<ObjectsManager>();
+        GameObject store = screens.playStoreScreen;
+        AdsScene.RunUntil(() => store.activeSelf);
+        eye.position = Vector3.zero;
+        Transform plane5 = store.transform.Find("Plane5");
+        AdsScene.RunUntil(() => plane5.childCount == 5 && plane5.GetChild(4).GetComponent<Renderer>().material.mainTexture != null);
+        Console.WriteLine("Store shown: " + store.transform.Find("Plane1/AppName").GetComponent<TextMesh>().text.Replace("\n", "") + "\n"
+            + store.transform.Find("Plane1/DetailsText").GetComponent<TextMesh>().text + (plane5.childCount - 2) + " screenshots");
+        AdsScene.Gaze(eye, () => GameObject.Find("Option1"), 2.5f);
+        Console.WriteLine("After Option1 the first plane stands at " + (store.transform.Find("Plane1").eulerAngles.y - 90) + " degrees");
+        AdsScene.Gaze(eye, () => GameObject.Find("InstallButton"), 2.2f);
+        Console.WriteLine("Install: notification shown " + store.transform.Find("Plane1/InterestNotification/Notification1").GetComponent<Renderer>().enabled);
+        AdsScene.RunUntil(() => !store.activeSelf);
+        Console.WriteLine("Store closed 5 s after install: " + !store.activeSelf);
+        Application.platform = RuntimePlatform.LinuxPlayer;
+
+        screens.DisplayiOSWebview(server.BaseUrl + "landing/page");
+        Transform webEye = screens.webviewScreen.transform.Find("GarvavanCamera");
+        Transform buttons = screens.webviewScreen.transform.Find("WebviewButtons");
+        AdsScene.Gaze(webEye, () => buttons.Find("ZoomIn").gameObject, 1.5f);
+        Console.WriteLine("Web view zoomed in: camera at z " + webEye.localPosition.z);
+        AdsScene.Gaze(webEye, () => buttons.Find("Close").gameObject, 3f);
+        Console.WriteLine("Web view closed: " + !screens.webviewScreen.activeSelf);
     }
 }

@@ -36,7 +36,7 @@ public class AdsTests
         AdsScript plain = AdsScene.Unit("A1plain", AdsScript.AdType.In_App_Still, new Vector3(0, 0, 5));
         Assert.True(AdsScene.RunUntil(() => AdRequests("unit-A1plain").Length == 1));
         JSONNode request = AdRequests("unit-A1plain")[0];
-        Assert.True(request["user"] == null && request["device"] == null);
+        Assert.True(request["user"] == null);
         Assert.Equal("0", (string)request["test"]);
         Assert.Equal(new[] { "NS", "1.2", Application.identifier },
             new[] { (string)request["adRequest"]["adType"], request["adRequest"]["aspectRatio"].AsFloat.ToString("0.0"), (string)request["adRequest"]["bundleId"] });

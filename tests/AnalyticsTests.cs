@@ -67,10 +67,11 @@ public class AnalyticsTests
     public void M1_StartResumesASessionUnder600SecondsOldAndRenewsAnOlderOne()
     {
         PlayerPrefs.SetString(Config.PLAYERPERF_KEY, "kept-session");
-        PlayerPrefs.SetString(Config.PLAYERPERF_TIME, (SessionClock() - 590).ToString());
+        long started = SessionClock() - 590;
+        PlayerPrefs.SetString(Config.PLAYERPERF_TIME, started.ToString());
         StartGame();
         Assert.Equal("kept-session", AnalyticsManager.data.sessionToken);
-        Assert.Equal(SessionClock() - 590, AnalyticsManager.data.sessionStartTime);
+        Assert.Equal(started, AnalyticsManager.data.sessionStartTime);
 
         AnalyticsManager.data = new SessionData();
         PlayerPrefs.SetString(Config.PLAYERPERF_TIME, (SessionClock() - 601).ToString());

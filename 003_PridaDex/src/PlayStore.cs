@@ -55,7 +55,7 @@ namespace PridaDex
 
 		/* ------------------------- Server App Retrieval ------------------------- */
 		// The link to the server app to retrieve
-		string hitUrl = "http://store-data.example/getappdata/details/";
+		public string hitUrl = "http://store-data.example/getappdata/details/";
 		/* ------------------------- End Server App Retrieval ------------------------- */
 
 		/* ------------------------- Screenshot rotation ------------------------- */

@@ -99,10 +99,6 @@ namespace PridaDex
                 // Requests to 'market://' links fail, so they are returned as they are.
                 while (response.StatusCode == HttpStatusCode.Redirect)
                 {
-                    if (url.Contains("market://"))
-                    {
-                        return url;
-                    }
                     var uriObject = new Uri(url);
                     // Root is scheme and host only. The port is dropped, so a relative Location on
                     // a non-default port resolves to the default port.
@@ -111,6 +107,10 @@ namespace PridaDex
                     if (url[0] == '/')
                     {
                         url = rootUrl + url;
+                    }
+                    if (url.Contains("market://"))
+                    {
+                        return url;
                     }
 
                     request = WebRequest.Create(url) as HttpWebRequest;

@@ -80,7 +80,7 @@ namespace Stubs
             else if (route == "/landing" || route == "/market")
             {
                 status = 302;
-                res.RedirectLocation = route == "/landing" ? BaseUrl + "landing/page" : "market://details?id=com.example.skies";
+                res.AddHeader("Location", route == "/landing" ? BaseUrl + "landing/page" : "market://details?id=com.example.skies");
                 answer = new byte[0];
             }
             else answer = Text("ok");
@@ -95,7 +95,7 @@ namespace Stubs
         string File(string name)
         {
             using (Stream s = typeof(StubServer).Assembly.GetManifestResourceStream(name))
-                return new StreamReader(s).ReadToEnd().Replace("{BASE}", BaseUrl);
+                return new StreamReader(s).ReadToEnd().Replace("{BASE}", BaseUrl).Replace("{HOST}", new Uri(BaseUrl).Authority);
         }
 
         /// <summary>A still or native ad for NS and CN, a VAST wrapper for NV and IV.</summary>

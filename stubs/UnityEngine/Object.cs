@@ -10,8 +10,8 @@ namespace UnityEngine
 {
     public class Object
     {
-        static int nextId;
-        readonly int id = System.Threading.Interlocked.Increment(ref nextId);
+        internal static int nextId;
+        internal int id = System.Threading.Interlocked.Increment(ref nextId);
         internal bool destroyed;
         public virtual string name { get; set; }
         public int GetInstanceID() { return id; }
@@ -142,6 +142,7 @@ namespace UnityEngine
         internal virtual Component Copy(GameObject owner)
         {
             Component c = (Component)MemberwiseClone();
+            c.id = System.Threading.Interlocked.Increment(ref nextId);
             c.gameObject = owner;
             return c;
         }
