@@ -114,7 +114,7 @@ public class AdsTests
         AdsScript aside = AdsScene.Unit("Aside", AdsScript.AdType.In_App_Still, new Vector3(40, 0, 5));
         AdsScript hidden = AdsScene.Unit("Hidden", AdsScript.AdType.In_App_Still, new Vector3(0, 0, 10));
         GameObject wall = new GameObject("Wall");
-        wall.AddComponent<BoxCollider>();
+        wall.AddComponent<MeshCollider>();
         wall.transform.position = new Vector3(0, 0, 0);
         wall.transform.localScale = new Vector3(4, 4, 0.1f);
         AdsScript stretched = AdsScene.Unit("Stretched", AdsScript.AdType.In_App_Still, new Vector3(10, 0, 30));

@@ -90,7 +90,7 @@ namespace UnityEngine
         public static float timeSinceLevelLoad { get { return time; } }
     }
 
-    public enum RuntimePlatform { WindowsEditor, OSXEditor, LinuxEditor, WindowsPlayer, OSXPlayer, LinuxPlayer, Android, IPhonePlayer }
+    public enum RuntimePlatform { WindowsEditor, OSXEditor, LinuxEditor, LinuxPlayer, Android, IPhonePlayer }
 
     public static class Application
     {
@@ -108,12 +108,11 @@ namespace UnityEngine
         }
     }
 
-    public enum SystemLanguage { English, French, German, Spanish, Unknown }
+    public enum SystemLanguage { English }
 
     public static class Debug
     {
-        public static bool quiet;
-        public static void Log(object message) { if (!quiet) Console.WriteLine(message); }
+        public static void Log(object message) { Console.WriteLine(message); }
         public static void LogError(object message) { Console.Error.WriteLine(message); }
     }
 

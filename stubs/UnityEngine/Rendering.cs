@@ -130,7 +130,6 @@ namespace UnityEngine
         }
     }
     public class MeshCollider : Collider { }
-    public class BoxCollider : Collider { }
 
     public struct RaycastHit
     {
