@@ -58,23 +58,33 @@ static class AdsExample
         Console.WriteLine("Video click tracked; landing page opened: " + string.Join(", ", Application.openedUrls));
     }
 
-    /// <summary>An interstitial video made by the game: loaded, shown through ObjectsManager, dismissed.</summary>
+    /// <summary>
+    /// An interstitial video made by the game: loaded, shown through ObjectsManager playing its downloaded file,
+    /// touched (click tracked, landing page opened), then played to its end, which dismisses it.
+    /// </summary>
     static void RunInterstitial(StubServer server)
     {
-        AdsScene.Build(server);
+        ObjectsManager screens = AdsScene.Build(server).GetComponent<ObjectsManager>();
         EngineHost.Frame();
         bool loaded = false;
-        InterstitialVideo.OnAdLoaded = () => { loaded = true; Console.WriteLine("Interstitial loaded into " + Utils.GetPath()); };
-        InterstitialVideo.OnAdDisplayed = () => Console.WriteLine("Interstitial displayed");
-        InterstitialVideo.OnAdDismissed = () => Console.WriteLine("Interstitial dismissed");
         InterstitialVideo video = new InterstitialVideo();
+        InterstitialVideo.OnAdLoaded = () => { loaded = true; Console.WriteLine("Interstitial loaded into " + video.videoFile); };
+        InterstitialVideo.OnAdDisplayed = () => Console.WriteLine("Interstitial displayed");
+        InterstitialVideo.OnAdClicked = () => Console.WriteLine("Interstitial clicked");
+        InterstitialVideo.OnAdCompleted = () => Console.WriteLine("Interstitial completed");
+        InterstitialVideo.OnAdDismissed = () => Console.WriteLine("Interstitial dismissed");
         video.loadAd("interstitial-1");
         AdsScene.RunUntil(() => loaded);
+        int clicks = server.Received("/track/video-click").Length;
         video.displayAd();
-        GameObject screen = GameObject.Find("InterstitialScreen");
-        Console.WriteLine("Interstitial screen shown, video playing " + screen.GetComponent<VideoPlayer>().isPlaying);
-        video.Dismissed();
-        Console.WriteLine("Interstitial screen shown after dismiss: " + screen.activeSelf);
+        Console.WriteLine("Interstitial screen shown, playing " + screens.interstitialShown.GetComponent<VideoPlayer>().url);
+        Input.touches.Add(new Touch { phase = TouchPhase.Began, position = new Vector2(960, 540) });
+        EngineHost.Frame(0.05f);
+        Input.touches.Clear();
+        AdsScene.RunUntil(() => server.Received("/track/video-click").Length > clicks);
+        Console.WriteLine("Interstitial click tracked; landing page opened: " + string.Join(", ", Application.openedUrls));
+        AdsScene.RunUntil(() => screens.interstitialShown == null && server.Received("/track/video-complete").Length > 0);
+        Console.WriteLine("Interstitial played to its end: complete tracked, screen gone " + (screens.interstitialShown == null));
         Interstitial360Video video360 = new Interstitial360Video();
         video360.loadAd("interstitial-360");
         Console.WriteLine("360 interstitial (Android plugin only) loaded here: " + video360.isAdLoaded());
@@ -94,8 +104,8 @@ static class AdsExample
         eye.position = new Vector3(0, 0, -40);
         AdsScene.Unit("StoreAd", AdsScript.AdType.In_App_Still, new Vector3(0, 0, -30));
         ObjectsManager screens = manager.GetComponent<ObjectsManager>();
-        GameObject store = screens.playStoreScreen;
-        AdsScene.RunUntil(() => store.activeSelf);
+        AdsScene.RunUntil(() => screens.playStoreShown != null);
+        GameObject store = screens.playStoreShown;
         eye.position = Vector3.zero;
         Transform plane5 = store.transform.Find("Plane5");
         AdsScene.RunUntil(() => plane5.childCount == 5 && plane5.GetChild(4).GetComponent<Renderer>().material.mainTexture != null);
@@ -105,16 +115,17 @@ static class AdsExample
         Console.WriteLine("After Option1 the first plane stands at " + (store.transform.Find("Plane1").eulerAngles.y - 90) + " degrees");
         AdsScene.Gaze(eye, () => GameObject.Find("InstallButton"), 2.2f);
         Console.WriteLine("Install: notification shown " + store.transform.Find("Plane1/InterestNotification/Notification1").GetComponent<Renderer>().enabled);
-        AdsScene.RunUntil(() => !store.activeSelf);
-        Console.WriteLine("Store closed 5 s after install: " + !store.activeSelf);
+        AdsScene.RunUntil(() => screens.playStoreShown == null);
+        Console.WriteLine("Store closed 5 s after install: " + (screens.playStoreShown == null));
         Application.platform = RuntimePlatform.LinuxPlayer;
 
         screens.DisplayiOSWebview(server.BaseUrl + "landing/page");
-        Transform webEye = screens.webviewScreen.transform.Find("GarvavanCamera");
-        Transform buttons = screens.webviewScreen.transform.Find("WebviewButtons");
-        AdsScene.Gaze(webEye, () => buttons.Find("ZoomIn").gameObject, 1.5f);
+        GameObject webview = screens.webviewShown;
+        Transform webEye = webview.transform.Find("GarvavanCamera");
+        GameObject zoomIn = webview.transform.Find("WebviewButtons/ZoomIn").gameObject, close = webview.transform.Find("WebviewButtons/Close").gameObject;
+        AdsScene.Gaze(webEye, () => zoomIn, 1.5f);
         Console.WriteLine("Web view zoomed in: camera at z " + webEye.localPosition.z);
-        AdsScene.Gaze(webEye, () => buttons.Find("Close").gameObject, 3f);
-        Console.WriteLine("Web view closed: " + !screens.webviewScreen.activeSelf);
+        AdsScene.Gaze(webEye, () => close, 3f);
+        Console.WriteLine("Web view closed: " + (screens.webviewShown == null && webview == null));
     }
 }

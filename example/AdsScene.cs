@@ -9,7 +9,10 @@ using UnityEngine.Video;
 
 public static class AdsScene
 {
-    /// <summary>A fresh scene whose ad requests go to the server stand-in; the camera looks along +z from (0, 0, -10).</summary>
+    /// <summary>
+    /// A fresh scene whose ad requests go to the server stand-in; the camera looks along +z from (0, 0, -10).
+    /// The screens are hidden templates that ObjectsManager copies; the interstitial's clip lasts 15 s.
+    /// </summary>
     public static CentralAdManager Build(StubServer server)
     {
         EngineHost.Reset();
@@ -22,7 +25,7 @@ public static class AdsScene
         Child(manager, "ProgressNew").AddComponent<MeshRenderer>();
         ObjectsManager screens = manager.AddComponent<ObjectsManager>();
         screens.interstitialScreen = new GameObject("InterstitialScreen");
-        screens.interstitialScreen.AddComponent<VideoPlayer>();
+        screens.interstitialScreen.AddComponent<VideoPlayer>().length = 15;
         screens.interstitialScreen.AddComponent<VideoAdCtrl>();
         screens.interstitialScreen.SetActive(false);
         screens.playStoreScreen = Store(server);
@@ -136,7 +139,7 @@ public static class AdsScene
         }
     }
 
-    /// <summary>An ad unit facing the camera, with its frame, texts, image, icon and video click children.</summary>
+    /// <summary>An ad unit facing the camera, with its frame, texts, image, icon and video click children (for video, a button at a corner).</summary>
     public static AdsScript Unit(string name, AdsScript.AdType adType, Vector3 position)
     {
         GameObject unit = new GameObject(name);
@@ -148,9 +151,12 @@ public static class AdsScene
         GameObject box = Child(background, "InvisibleBox");
         foreach (string corner in new[] { "BottomLeft", "BottomRight", "TopLeft", "TopRight" })
             Child(box, corner).transform.localPosition = new Vector3(corner.EndsWith("Left") ? -0.5f : 0.5f, 0, corner.StartsWith("Top") ? 0.5f : -0.5f);
-        Child(background, "VideoClick");
+        GameObject videoClick = Child(background, "VideoClick");
         if (adType == AdsScript.AdType.In_App_Video)
         {
+            videoClick.transform.localPosition = new Vector3(0.35f, 0.55f, -0.35f);
+            videoClick.transform.localScale = new Vector3(0.2f, 0.1f, 0.2f);
+            videoClick.AddComponent<MeshCollider>();
             background.AddComponent<VideoPlayer>();
             background.AddComponent<VideoAdCtrl>();
         }

@@ -47,6 +47,7 @@ public class AdsTests
         {
             CentralAdManager.SetAge(30);
             CentralAdManager.SetIncome(500);
+            CentralAdManager.SetIncomeCurrency("EUR");
             CentralAdManager.SetInterests("flying");
             AdsScene.Unit("A1user", AdsScript.AdType.Native, new Vector3(0, 0, 5));
             Assert.True(AdsScene.RunUntil(() => AdRequests("unit-A1user").Length == 1));
@@ -56,10 +57,12 @@ public class AdsTests
             Application.platform = RuntimePlatform.LinuxPlayer;
             CentralAdManager.SetAge(0);
             CentralAdManager.SetIncome(0);
+            CentralAdManager.SetIncomeCurrency("");
             CentralAdManager.SetInterests("");
         }
         request = AdRequests("unit-A1user")[0];
-        Assert.Equal(new[] { "30", "500", "flying" }, new[] { (string)request["user"]["data"]["age"], (string)request["user"]["data"]["income"], (string)request["user"]["data"]["interests"] });
+        JSONNode user = request["user"]["data"];
+        Assert.Equal(new[] { "30", "500", "EUR", "flying" }, new[] { (string)user["age"], (string)user["income"], (string)user["incomeCurrency"], (string)user["interests"] });
         Assert.Equal("CN", (string)request["adRequest"]["adType"]);
         Assert.Equal("0", (string)request["device"]["w"]);
     }
@@ -103,8 +106,11 @@ public class AdsTests
         int before = Count("/track/impression");
         Assert.True(AdsScene.RunUntil(() => Count("/track/impression") > before));
         Assert.Matches(new Regex(@"ts=\d{13}$"), server.Received("/track/impression").Last().Path);
+        server.Answers["/getad/v1/"] = (200, "{\"image\": \"" + server.BaseUrl + "img/320x168.png\", \"title\": \"Second\"}");
         Assert.True(AdsScene.RunUntil(() => AdRequests("unit-A3").Length == 2));
         Assert.Equal(before + 1, Count("/track/impression"));
+        Assert.True(AdsScene.RunUntil(() => unit.transform.Find("Title").GetComponent<TextMesh>().text.StartsWith("Second")));
+        Assert.Equal(320, RendererOf(unit, "AdContainer/AdImage").material.mainTexture.width);
     }
 
     [Fact]

@@ -19,25 +19,34 @@ public class StoreTests
     static string Text(GameObject root, string path) { return Find(root, path).GetComponent<TextMesh>().text; }
     static bool Shown(GameObject root, string path) { return Find(root, path).GetComponent<Renderer>().enabled; }
 
-    /// <summary>A gaze click in VR on Android on a still ad whose landing page redirects to a market:// link.</summary>
-    GameObject OpenStoreFromAnAd()
+    /// <summary>Opens the store on Android and waits for its details, screenshots and reviews.</summary>
+    GameObject OpenStore(System.Action open)
     {
         Application.platform = RuntimePlatform.Android;
         try
         {
-            GameObject.Find("GarvavanAdManager").GetComponent<CentralAdManager>().vrEnabled = true;
-            server.Answers["/getad/v1/"] = (200, "{\"image\": \"" + server.BaseUrl + "img/600x500.png\", \"lp\": \"" + server.BaseUrl + "market\"}");
-            Camera.main.transform.position = new Vector3(0, 0, -40);
-            AdsScene.Unit("StoreAd", AdsScript.AdType.In_App_Still, new Vector3(0, 0, -30));
-            Assert.True(AdsScene.RunUntil(() => screens.playStoreScreen.activeSelf));
+            open();
+            Assert.True(AdsScene.RunUntil(() => screens.playStoreShown != null));
             Camera.main.transform.position = Vector3.zero;
-            GameObject store = screens.playStoreScreen;
+            GameObject store = screens.playStoreShown;
             Assert.True(AdsScene.RunUntil(() => Find(store, "Plane5").transform.childCount == 5 && Shown(store, "Plane4/Review4/ReviewIcon")
                 && Find(store, "Plane4/Review4/ReviewIcon").GetComponent<Renderer>().material.mainTexture != null));
             AdsScene.RunUntil(() => Find(store, "Plane5").transform.GetChild(4).GetComponent<Renderer>().material.mainTexture != null);
             return store;
         }
         finally { Application.platform = RuntimePlatform.LinuxPlayer; }
+    }
+
+    /// <summary>A gaze click in VR on Android on a still ad whose landing page redirects to a market:// link.</summary>
+    GameObject OpenStoreFromAnAd()
+    {
+        return OpenStore(() =>
+        {
+            GameObject.Find("GarvavanAdManager").GetComponent<CentralAdManager>().vrEnabled = true;
+            server.Answers["/getad/v1/"] = (200, "{\"image\": \"" + server.BaseUrl + "img/600x500.png\", \"lp\": \"" + server.BaseUrl + "market\"}");
+            Camera.main.transform.position = new Vector3(0, 0, -40);
+            AdsScene.Unit("StoreAd", AdsScript.AdType.In_App_Still, new Vector3(0, 0, -30));
+        });
     }
 
     [Fact]
@@ -98,34 +107,38 @@ public class StoreTests
             Assert.Equal(12 * Mathf.Cos(angle), plane.position.z, 2);
         }
 
-        AdsScene.Gaze(eye, () => GameObject.Find("InstallButton"), 2.2f);
-        Assert.True(Shown(store, "Plane1/InterestNotification/Notification1") && Shown(store, "Plane1/InterestNotification/Notification2"));
-        Assert.False(Find(store, "Plane1/InstallButton").GetComponent<MeshCollider>().enabled);
-        AdsScene.RunUntil(() => Time.realtimeSinceStartup < 0);
-        Assert.False(store.activeSelf);
+        float titleX = Find(store, "Plane1/AppName").transform.localPosition.x;
+        for (int showing = 1; showing <= 2; showing++)
+        {
+            AdsScene.Gaze(eye, () => GameObject.Find("InstallButton"), 2.2f);
+            Assert.True(Shown(store, "Plane1/InterestNotification/Notification1") && Shown(store, "Plane1/InterestNotification/Notification2"));
+            Assert.False(Find(store, "Plane1/InstallButton").GetComponent<MeshCollider>().enabled);
+            Assert.True(store.activeSelf);
+            Assert.True(AdsScene.RunUntil(() => store == null && screens.playStoreShown == null));
 
-        screens.DisplayPlayStore("market://details?id=com.example.skies");
-        AdsScene.Gaze(eye, () => GameObject.Find("Option5"), 2.2f);
-        Assert.False(store.activeSelf);
+            store = OpenStore(() => screens.DisplayPlayStore("market://details?id=com.example.skies"));
+            Assert.Equal(titleX, Find(store, "Plane1/AppName").transform.localPosition.x);
+            Assert.Equal(5, Find(store, "Plane5").transform.childCount);
+        }
     }
 
     [Fact]
     public void A10_TheWebViewZoomsBetweenItsLimitsAndClosesOnAGaze()
     {
         screens.DisplayiOSWebview(server.BaseUrl + "landing/page");
-        GameObject webview = screens.webviewScreen;
+        GameObject webview = screens.webviewShown;
         Transform eye = webview.transform.Find("GarvavanCamera");
-        GameObject buttons = Find(webview, "WebviewButtons");
+        GameObject buttons = Find(webview, "WebviewButtons"), close = Find(buttons, "Close");
         AdsScene.Gaze(eye, () => Find(buttons, "ZoomIn"), 1.5f);
         Assert.Equal(-8f, eye.localPosition.z);
         AdsScene.Gaze(eye, () => Find(buttons, "ZoomIn"), 10f);
         Assert.Equal(-6f, eye.localPosition.z);
         AdsScene.Gaze(eye, () => Find(buttons, "ZoomOut"), 20f);
         Assert.Equal(-12f, eye.localPosition.z);
-        AdsScene.Gaze(eye, () => Find(buttons, "Close"), 1f);
+        AdsScene.Gaze(eye, () => close, 1f);
         Assert.True(webview.activeSelf);
-        AdsScene.Gaze(eye, () => Find(buttons, "Close"), 3f);
-        Assert.False(webview.activeSelf);
+        AdsScene.Gaze(eye, () => close, 3f);
+        Assert.True(webview == null && screens.webviewShown == null);
     }
 
     [Fact]

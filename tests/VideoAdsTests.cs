@@ -28,6 +28,7 @@ public class VideoAdsTests
         AdsScript unit = AdsScene.Unit("Video", AdsScript.AdType.In_App_Video, new Vector3(0, 0, 5));
         VideoPlayer player = unit.transform.Find("Background").GetComponent<VideoPlayer>();
         int impressions = Count("/track/video-impression"), clicks = Count("/track/video-click");
+        int starts = Count("/track/video-start"), pauses = Count("/track/video-pause"), resumes = Count("/track/video-resume");
         Assert.True(AdsScene.RunUntil(() => player.isPlaying));
         Assert.Equal(server.BaseUrl + "video/skies.mp4", player.url);
         float near = player.GetDirectAudioVolume(0);
@@ -42,6 +43,8 @@ public class VideoAdsTests
         Assert.True(player.GetDirectAudioVolume(0) < near);
         Assert.True(AdsScene.RunUntil(() => Count("/track/video-impression") > impressions));
         Assert.Equal(impressions + 1, Count("/track/video-impression"));
+        Assert.True(AdsScene.RunUntil(() => Count("/track/video-resume") > resumes));
+        Assert.Equal(new[] { starts + 1, pauses + 1, resumes + 1 }, new[] { Count("/track/video-start"), Count("/track/video-pause"), Count("/track/video-resume") });
 
         Input.touches.Add(new Touch { phase = TouchPhase.Began, position = new Vector2(960, 540) });
         EngineHost.Frame(0.05f);
@@ -51,36 +54,51 @@ public class VideoAdsTests
     }
 
     [Fact]
-    public void A6_AnInterstitialLoadsOnTheMainThreadIsShownOnceAndDismissed()
+    public void A6_AnInterstitialLoadsOnTheMainThreadPlaysItsDownloadTakesAClickAndIsDismissedAtItsEnd()
     {
         var calls = new List<string>();
         int mainThread = Thread.CurrentThread.ManagedThreadId;
         InterstitialVideo.OnAdLoaded = () => calls.Add("loaded on main " + (Thread.CurrentThread.ManagedThreadId == mainThread));
         InterstitialVideo.OnAdDisplayed = () => calls.Add("displayed");
+        InterstitialVideo.OnAdClicked = () => calls.Add("clicked");
+        InterstitialVideo.OnAdCompleted = () => calls.Add("completed");
         InterstitialVideo.OnAdDismissed = () => calls.Add("dismissed");
         InterstitialVideo.OnAdError = message => calls.Add("error");
-        GameObject screen = GameObject.Find("GarvavanAdManager").GetComponent<ObjectsManager>().interstitialScreen;
+        ObjectsManager screens = GameObject.Find("GarvavanAdManager").GetComponent<ObjectsManager>();
         EngineHost.Frame();
+        int clicks = Count("/track/video-click"), completes = Count("/track/video-complete");
+        string folder = Utils.GetPath();
 
         InterstitialVideo video = new InterstitialVideo();
         video.loadAd("interstitial-1");
         Assert.True(AdsScene.RunUntil(() => calls.Count > 0));
         Assert.True(video.isAdLoaded());
-        Assert.Contains(Directory.GetFiles(Utils.GetPath()), f => File.ReadAllText(f) == "blank video placeholder");
         video.displayAd();
-        Assert.True(screen.activeSelf && screen.GetComponent<VideoPlayer>().isPlaying);
-        video.Dismissed();
-        Assert.False(screen.activeSelf);
+        GameObject screen = screens.interstitialShown;
+        VideoPlayer player = screen.GetComponent<VideoPlayer>();
+        Assert.True(screen.activeSelf && player.isPlaying);
+        Assert.StartsWith(folder, player.url);
+        Assert.Equal("blank video placeholder", File.ReadAllText(player.url));
+        for (int i = 0; i < 2; i++)
+        {
+            Input.touches.Add(new Touch { phase = TouchPhase.Began, position = new Vector2(960, 540) });
+            EngineHost.Frame(0.05f);
+            Input.touches.Clear();
+        }
+        Assert.True(AdsScene.RunUntil(() => calls.Contains("dismissed") && Count("/track/video-complete") > completes));
+        Assert.True(screen == null && screens.interstitialShown == null);
+        Assert.Equal(new[] { clicks + 1, completes + 1 }, new[] { Count("/track/video-click"), Count("/track/video-complete") });
+        Assert.Equal(new[] { server.BaseUrl + "landing" }, Application.openedUrls);
         video.displayAd();
-        Assert.False(screen.activeSelf);
-        Assert.Equal(new[] { "loaded on main True", "displayed", "dismissed" }, calls);
+        Assert.Null(screens.interstitialShown);
+        Assert.Equal(new[] { "loaded on main True", "displayed", "clicked", "completed", "dismissed" }, calls);
 
         string vast = InLineVast().Replace("video/skies.mp4", "gone.mp4");
         server.Answers["/getad/v1/"] = (200, vast);
         server.Answers["/gone.mp4"] = (404, "");
         video.loadAd("interstitial-2");
-        Assert.True(AdsScene.RunUntil(() => calls.Count > 3));
-        Assert.Equal("error", calls[3]);
+        Assert.True(AdsScene.RunUntil(() => calls.Count > 5));
+        Assert.Equal("error", calls[5]);
         Assert.False(video.isAdLoaded());
 
         Interstitial360Video video360 = new Interstitial360Video();

@@ -357,8 +357,10 @@ namespace PridaDex
 			}
 			if (adType == AdType.In_App_Still || adType == AdType.Native) {
 				// Images load in parallel; CheckImage waits for the main texture only.
-				if(stillAd.imageLink.Length > 0)
+				if(stillAd.imageLink.Length > 0){
+					imageTex = null;
 					StartCoroutine (LoadAdImage (stillAd.imageLink, mainObjectName));
+				}
 				if (adType == AdType.Native) {
 					// The icon is requested even when iconLink is empty.
 					StartCoroutine (LoadAdImage (stillAd.iconLink, iconObjectName));

@@ -31,6 +31,8 @@ namespace PridaDex
         CentralAdManager centralAdManager;
         GameObject adManager;
         bool adLoaded;
+        /// <summary>The file the media is downloaded to; the screen plays it.</summary>
+        public string videoFile { get; private set; }
 
         public InterstitialVideo()
         {
@@ -197,7 +199,8 @@ namespace PridaDex
                 webClient.DownloadFileCompleted += new AsyncCompletedEventHandler(DownloadCompleted);
                 // The file name hashes the URL, so the same URL maps to the same file and a reload
                 // overwrites it.
-                webClient.DownloadFileAsync(new Uri(url), path + "video" + Animator.StringToHash(url) + "." + format);
+                videoFile = path + "video" + Animator.StringToHash(url) + "." + format;
+                webClient.DownloadFileAsync(new Uri(url), videoFile);
             }
             else
             {

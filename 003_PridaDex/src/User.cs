@@ -52,6 +52,10 @@ namespace PridaDex
             {
                 json += "\"income\":" + income + ",";
             }
+            if (User.incomeCurrency.Length > 0)
+            {
+                json += "\"incomeCurrency\":\"" + incomeCurrency + "\",";
+            }
             if (json.Length > 0)
             {
                 // Drops the trailing comma left by the last added field.

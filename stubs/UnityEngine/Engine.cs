@@ -14,12 +14,14 @@ namespace UnityEngine
         internal static readonly List<GameObject> roots = new List<GameObject>();
         static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
+        internal static readonly List<Object> destroyed = new List<Object>();
         internal static int frame;
 
         /// <summary>Empties the scene and sets the clocks back to zero.</summary>
         public static void Reset()
         {
-            foreach (GameObject root in roots.ToArray()) Object.Destroy(root);
+            foreach (GameObject root in roots.ToArray()) Object.DestroyNow(root);
+            destroyed.Clear();
             behaviours.Clear(); coroutines.Clear();
             Time.time = Time.realtimeSinceStartup = 0;
             Input.touches.Clear();
@@ -34,7 +36,7 @@ namespace UnityEngine
 
         static bool Live(MonoBehaviour mb) { return mb && mb.gameObject.activeInHierarchy; }
 
-        /// <summary>One frame: Start for new active behaviours, then Update, then the coroutines.</summary>
+        /// <summary>One frame: Start for new active behaviours, then Update, then the coroutines, then what was destroyed.</summary>
         public static void Frame(float deltaTime = 0.02f)
         {
             frame++;
@@ -51,6 +53,8 @@ namespace UnityEngine
                 if (c.lastFrame == frame || (c.routine.Current is WWW w && !w.isDone)) continue;
                 Step(c);
             }
+            foreach (Object o in destroyed.ToArray()) Object.DestroyNow(o);
+            destroyed.Clear();
         }
 
         /// <summary>Sends an engine message such as OnApplicationPause(true) or OnApplicationQuit to every behaviour.</summary>

@@ -28,7 +28,13 @@ namespace UnityEngine
         public override bool Equals(object o) { return o is Object u ? this == u : o == null && !Alive(this); }
         public override int GetHashCode() { return id; }
 
+        /// <summary>As in the engine, the object is destroyed at the end of the frame.</summary>
         public static void Destroy(Object o)
+        {
+            if (!ReferenceEquals(o, null)) EngineHost.destroyed.Add(o);
+        }
+
+        internal static void DestroyNow(Object o)
         {
             if (o is GameObject go)
             {

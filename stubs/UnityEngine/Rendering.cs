@@ -161,14 +161,28 @@ namespace UnityEngine
 
 namespace UnityEngine.Video
 {
-    /// <summary>Keeps the url, the play state and the volume; it renders nothing.</summary>
-    public class VideoPlayer : Behaviour
+    /// <summary>
+    /// Keeps the url, the play state and the volume; it renders nothing. A clip of the length the host
+    /// gives (seconds of game time; 0 never ends) stops at its end and raises loopPointReached.
+    /// </summary>
+    public class VideoPlayer : MonoBehaviour
     {
+        public delegate void EventHandler(VideoPlayer source);
+        public event EventHandler loopPointReached;
         public string url;
+        public double length;
+        double played;
         float volume = 1;
         public bool isPlaying { get; private set; }
         public void Play() { isPlaying = true; }
         public void Pause() { isPlaying = false; }
+        void Update()
+        {
+            if (!isPlaying || length <= 0 || (played += Time.deltaTime) < length) return;
+            isPlaying = false;
+            played = 0;
+            if (loopPointReached != null) loopPointReached(this);
+        }
         public void SetDirectAudioVolume(ushort trackIndex, float volume) { this.volume = volume; }
         public float GetDirectAudioVolume(ushort trackIndex) { return volume; }
     }
