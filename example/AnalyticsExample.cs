@@ -37,7 +37,7 @@ static class AnalyticsExample
 
             EngineHost.SendMessage("OnApplicationPause", true);
             string file = Path.Combine(Application.persistentDataPath, Config.FILE);
-            Until(() => File.Exists(file));
+            Until(() => File.Exists(file) && new FileInfo(file).Length > 0);
             Console.WriteLine("Written to " + file + ":\n" + File.ReadAllText(file));
             AnalyticsManager.postDataToServer();
             Until(() => server.Received("registerData").Length == 2);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -166,6 +167,46 @@ public class AnalyticsTests
     }
 
     [Fact]
+    public void WithNoDeviceTokenThePostIsStillJson()
+    {
+        StartGame();
+        AnalyticsManager.startScene("1");
+        AnalyticsManager.registerEvent("a", new Vector3(0, 0, 0));
+        WriteAndWait(1);
+        string token = DeviceData.token;
+        DeviceData.token = "";
+        try
+        {
+            JSONNode post = PostAndWait();
+            Assert.Equal(7, post["AppId"].AsInt);
+            Assert.Equal(1, post["Sessions"].Count);
+        }
+        finally { DeviceData.token = token; }
+    }
+
+    [Fact]
+    public void InACommaDecimalLanguageNumbersAreWrittenAndReadWithADot()
+    {
+        CultureInfo culture = CultureInfo.DefaultThreadCurrentCulture;
+        CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            StartGame();
+            AnalyticsManager.startScene("1");
+            AnalyticsManager.registerEvent("a", new Vector3(1.5f, 2.25f, -3), new Dictionary<string, float> { { "hp", 0.5f } });
+            WriteAndWait(1);
+            JSONNode line = JSON.Parse(File.ReadAllLines(File1)[0]);
+            Assert.Equal("-1.5,2.25,-3", (string)line["Scenes"][0]["Events"]["Position"][0]);
+            Assert.Equal(0.5f, line["Scenes"][0]["Events"]["Extra"][0]["IV"][0].AsFloat);
+
+            JSONNode events = PostAndWait()["Sessions"][0]["Scenes"][0]["Events"];
+            Assert.Equal("-1.5,2.25,-3", (string)events["Position"][0]);
+            Assert.Equal(1, events["GameTime"].Count);
+        }
+        finally { CultureInfo.DefaultThreadCurrentCulture = culture; }
+    }
+
+    [Fact]
     public void AnErrorAnswerKeepsTheBackupUnlessItAsksForDelete()
     {
         StartGame();
@@ -174,6 +215,8 @@ public class AnalyticsTests
         WriteAndWait(1);
         server.Answers["/apiv1/registerData/"] = (500, "{\"message\": \"try later\"}");
         PostAndWait();
+        Assert.Single(File.ReadAllLines(Backup));
+        Assert.Equal(1, PostAndWait()["Sessions"].Count);
         Assert.Single(File.ReadAllLines(Backup));
 
         AnalyticsManager.registerEvent("b", new Vector3(0, 0, 0));

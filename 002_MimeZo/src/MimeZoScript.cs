@@ -4,6 +4,7 @@ using System;
 using System.Net;
 using System.IO;
 using System.Threading;
+using System.Globalization;
 
 using System.Collections.Generic;
 using System.Linq;
@@ -23,6 +24,10 @@ namespace MimeZo
 
 	
 		public static SessionData data = new SessionData();
+		// Guards data against the writeToFile thread's swap, and the main file against a read and
+		// delete by postDataToServer while a line is appended.
+		private static readonly object dataLock = new object();
+		private static readonly object fileLock = new object();
 		private static string appToken = "";
 		private static string appId = "";
 		private static string versionNo = "";
@@ -263,24 +268,27 @@ namespace MimeZo
 		{
 			Scene sceneData = SceneManager.GetActiveScene();
 
-			int index = 0;
-
-			//Create a new scene with sceneId and sceneToken everytime the game starts and a new scene is loaded. 
-			//New scenes are only created when the scene started and a new event is being added. This saves the server from having to handle the empty scene cases  	
-			for(; index < data.sceneData.Count; index++){
-				if(data.sceneData[index].sceneId == sceneId && data.sceneData[index].sceneToken == sceneToken)
-				{
-					data.sceneData[index].addEventToScene(singleEvent);
-					break;
-				}
-			}
-
-
-			if (index == data.sceneData.Count)
+			lock (dataLock)
 			{
-				SceneData newSceneData = new SceneData(sceneData.name, sceneId, sceneToken, sceneStartUnixTime);
-				newSceneData.addEventToScene(singleEvent);
-				data.sceneData.Add(newSceneData);
+				int index = 0;
+
+				//Create a new scene with sceneId and sceneToken everytime the game starts and a new scene is loaded. 
+				//New scenes are only created when the scene started and a new event is being added. This saves the server from having to handle the empty scene cases  	
+				for(; index < data.sceneData.Count; index++){
+					if(data.sceneData[index].sceneId == sceneId && data.sceneData[index].sceneToken == sceneToken)
+					{
+						data.sceneData[index].addEventToScene(singleEvent);
+						break;
+					}
+				}
+
+
+				if (index == data.sceneData.Count)
+				{
+					SceneData newSceneData = new SceneData(sceneData.name, sceneId, sceneToken, sceneStartUnixTime);
+					newSceneData.addEventToScene(singleEvent);
+					data.sceneData.Add(newSceneData);
+				}
 			}
 		}
 
@@ -318,8 +326,11 @@ namespace MimeZo
 			// recorded after the swap stay in the same session.
 			Thread writeFileThread = new Thread(() =>
 			{
+				// Numbers are written with '.' whatever the device's language, as JSON and the
+				// "x,y,z" positions need.
+				Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
 				SessionData tempData = new SessionData();
-				lock (data)
+				lock (dataLock)
 				{
 					tempData = data;
 					data = new SessionData();
@@ -335,9 +346,12 @@ namespace MimeZo
 				result += "}";
 				try
 				{
-					using (StreamWriter fileStream = new StreamWriter(fileName, true))
+					lock (fileLock)
 					{
-						fileStream.WriteLine(result);
+						using (StreamWriter fileStream = new StreamWriter(fileName, true))
+						{
+							fileStream.WriteLine(result);
+						}
 					}
 				}
 				catch (Exception e)
@@ -345,7 +359,10 @@ namespace MimeZo
 					// If the append fails, the scenes are put back into the live data so the next
 					// write tries them again. Nothing is lost, but their order relative to newer
 					// scenes changes.
-					data.sceneData.AddRange(tempData.sceneData);
+					lock (dataLock)
+					{
+						data.sceneData.AddRange(tempData.sceneData);
+					}
 					Utils.SetLogs("Error in persisting Analytics Data" + e.Message,DataCollector.LogLevel.Warning);
 				}
 			});
@@ -582,27 +599,32 @@ namespace MimeZo
 			List<SessionData> sessionData = new List<SessionData>();
 			try
 			{
-				// The main file's lines are appended to the backup and the main file is deleted.
-				// All parsing then reads the backup, which holds every line not yet confirmed by
-				// the server.
-				string[] datafile = File.ReadAllLines(analyticsFile);
-				//move all contents to analytics_back file
-				try
+				// The main file's lines, if it exists, are appended to the backup and the main file
+				// is deleted. All parsing then reads the backup, which holds every line not yet
+				// confirmed by the server.
+				string[] datafile = new string[0];
+				lock (fileLock)
 				{
-
-					using (var fileB = new StreamWriter(analyticsFileBack, true))
+					if (File.Exists(analyticsFile))
+						datafile = File.ReadAllLines(analyticsFile);
+					//move all contents to analytics_back file
+					try
 					{
-						for (int i = 0; i < datafile.Length; i++)
+
+						using (var fileB = new StreamWriter(analyticsFileBack, true))
 						{
-							fileB.WriteLine(datafile[i]);
+							for (int i = 0; i < datafile.Length; i++)
+							{
+								fileB.WriteLine(datafile[i]);
+							}
+							//delete analytics file which now has 0 elements
+							File.Delete(analyticsFile);
 						}
-						//delete analytics file which now has 0 elements
-						File.Delete(analyticsFile);
 					}
-				}
-				catch (Exception e)
-				{
-					Utils.SetLogs("Error in saving persisted data to backup file: " + e.Message, DataCollector.LogLevel.Error);
+					catch (Exception e)
+					{
+						Utils.SetLogs("Error in saving persisted data to backup file: " + e.Message, DataCollector.LogLevel.Error);
+					}
 				}
 
 				//get data from back file for analytics
@@ -700,23 +722,24 @@ namespace MimeZo
 			//read the appFile and move it to the backup if it exists
 			Thread postDataToServerThread = new Thread(() =>
 			{
+				// As in writeToFile, numbers are read and written with '.'.
+				Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
 
 				List<SessionData> sessionData = readFile(analyticsFile, analyticsFileBack);
 
 				// AppId is written without quotes, so it is sent as a JSON number or literal
 				// rather than a string.
 				string result = "{\"AppId\":" + AnalyticsManager.appId;
-				// The comma placement means AppDeviceToken is followed by a separator only when
-				// DeviceToken came first.
+				// Each field starts with its own comma, so either token may be absent.
 				if (DeviceData.token.Length > 0)
 				{
-					result += ",\"DeviceToken\":\"" + DeviceData.token + "\",";
+					result += ",\"DeviceToken\":\"" + DeviceData.token + "\"";
 				}
 				if(DeviceData.appDeviceToken.Length > 0)
 				{
-					result += "\"AppDeviceToken\":\"" + DeviceData.appDeviceToken + "\",";
+					result += ",\"AppDeviceToken\":\"" + DeviceData.appDeviceToken + "\"";
 				}
-				result += "\"Version\":\"" + versionNo + "\",\"AppToken\":\"" + appToken + "\", \"Sessions\":[";
+				result += ",\"Version\":\"" + versionNo + "\",\"AppToken\":\"" + appToken + "\", \"Sessions\":[";
 				for (int sessionIndex = 0; sessionIndex < sessionData.Count; sessionIndex++)
 				{
 					result += "{" + convertToString(sessionData[sessionIndex]) + "},";
