@@ -51,13 +51,16 @@ namespace CrazyMinnow.SALSA.PlayMaker
         private void DoAction() {
             randomEyesObj = Fsm.GetOwnerDefaultTarget(gameObject);
             randomEyes = randomEyesObj.GetComponents<RandomEyes3D>();
-            // Optional: when it is empty, salsa stays unset and no mouth shapes are excluded.
+            // Optional: when it is empty, salsa is null and no mouth shapes are excluded.
             salsaObj = excludeSalsaShapes.Value;
             
             if (salsaObj) {
                 // If the linked object has no Salsa3D, salsa may be null here, and it is passed on
                 // as such.
                 salsa = salsaObj.GetComponent<Salsa3D>();
+            }
+            else {
+                salsa = null;
             }
            
             if (randomEyes != null) {
