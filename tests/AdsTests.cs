@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -68,6 +69,30 @@ public class AdsTests
     }
 
     [Fact]
+    public void InACommaDecimalLanguageTheRequestCarriesASouthernLocationAndTheRatioWithADot()
+    {
+        CultureInfo culture = CultureInfo.DefaultThreadCurrentCulture;
+        CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+        Input.location.isEnabledByUser = true;
+        Input.location.lastData = new LocationInfo { latitude = -33.5f, longitude = 151.25f, horizontalAccuracy = 12.5f };
+        try
+        {
+            manager = AdsScene.Build(server);
+            AdsScene.Unit("South", AdsScript.AdType.In_App_Still, new Vector3(0, 0, 5));
+            Assert.True(AdsScene.RunUntil(() => server.Received("/getad/").Any(r => r.Body.Contains("unit-South"))));
+        }
+        finally
+        {
+            CultureInfo.DefaultThreadCurrentCulture = culture;
+            Input.location.isEnabledByUser = false;
+        }
+        JSONNode request = AdRequests("unit-South")[0];
+        JSONNode location = request["device"]["location"];
+        Assert.Equal(new[] { -33.5f, 151.25f, 12.5f }, new[] { location["latitude"].AsFloat, location["longitude"].AsFloat, location["accuracy"].AsFloat });
+        Assert.Equal("1.2", request["adRequest"]["aspectRatio"].AsFloat.ToString("0.0", CultureInfo.InvariantCulture));
+    }
+
+    [Fact]
     public void A2_StillAndNativeUnitsShowTheirImageIconAndTexts()
     {
         AdsScript still = AdsScene.Unit("A2still", AdsScript.AdType.In_App_Still, new Vector3(-2, 0, 5));
@@ -86,8 +111,11 @@ public class AdsTests
     }
 
     [Fact]
-    public void WithNoAdTheRequestIdIsSentWithTheRetry()
+    public void WithNoAdOrAServerErrorTheUnitAsksAgainAndSendsTheRequestId()
     {
+        server.Answers["/getad/v1/"] = (500, "");
+        AdsScene.Unit("ServerError", AdsScript.AdType.In_App_Still, new Vector3(0, 0, 5));
+        Assert.True(AdsScene.RunUntil(() => AdRequests("unit-ServerError").Length == 1));
         server.Answers["/getad/v1/"] = (200, "{\"request_id\": \"r-77\"}");
         AdsScript unit = AdsScene.Unit("NoAd", AdsScript.AdType.In_App_Still, new Vector3(0, 0, 5));
         Assert.True(AdsScene.RunUntil(() => AdRequests("unit-NoAd").Length == 1));
@@ -96,6 +124,7 @@ public class AdsTests
         Assert.True(requests[0]["request_id"] == null);
         Assert.Equal("r-77", (string)requests[1]["request_id"]);
         Assert.False(unit.IsAdLoaded());
+        Assert.Equal(2, AdRequests("unit-ServerError").Length);
     }
 
     [Fact]
@@ -106,10 +135,16 @@ public class AdsTests
         int before = Count("/track/impression");
         Assert.True(AdsScene.RunUntil(() => Count("/track/impression") > before));
         Assert.Matches(new Regex(@"ts=\d{13}$"), server.Received("/track/impression").Last().Path);
+        Texture first = RendererOf(unit, "AdContainer/AdImage").material.mainTexture;
         server.Answers["/getad/v1/"] = (200, "{\"image\": \"" + server.BaseUrl + "img/320x168.png\", \"title\": \"Second\"}");
         Assert.True(AdsScene.RunUntil(() => AdRequests("unit-A3").Length == 2));
         Assert.Equal(before + 1, Count("/track/impression"));
         Assert.True(AdsScene.RunUntil(() => unit.transform.Find("Title").GetComponent<TextMesh>().text.StartsWith("Second")));
+        Assert.Equal(320, RendererOf(unit, "AdContainer/AdImage").material.mainTexture.width);
+        Assert.True(first == null);
+
+        server.Answers["/getad/v1/"] = (200, "{\"title\": \"Third image\"}");
+        Assert.True(AdsScene.RunUntil(() => unit.transform.Find("Title").GetComponent<TextMesh>().text.StartsWith("Third")));
         Assert.Equal(320, RendererOf(unit, "AdContainer/AdImage").material.mainTexture.width);
     }
 
@@ -185,9 +220,13 @@ public class AdsTests
     }
 
     [Fact]
-    public void DetectRedirectFollowsA302AndGivesNothingAbove400()
+    public void DetectRedirectFollowsRedirectsAndGivesNothingAbove400()
     {
         Assert.Equal(server.BaseUrl + "landing/page", Utils.DetectRedirect(server.BaseUrl + "landing"));
+        server.Answers["/moved"] = (301, server.BaseUrl + "see-other");
+        server.Answers["/see-other"] = (303, "/temporary");
+        server.Answers["/temporary"] = (307, server.BaseUrl + "landing");
+        Assert.Equal(server.BaseUrl + "landing/page", Utils.DetectRedirect(server.BaseUrl + "moved"));
         server.Answers["/gone"] = (404, "");
         Assert.Equal("", Utils.DetectRedirect(server.BaseUrl + "gone"));
     }

@@ -68,11 +68,18 @@ public class StoreTests
         Assert.Equal(3, new[] { "/img/1080x1920.png", "/img/1920x1080.png", "/img/1080x1080.png" }.Count(p => server.Received(p).Length > 0));
 
         Assert.Equal("Ana\nMaria", Text(store, "Plane4/Review1/ReviewerName"));
-        Assert.Equal("Best flight game I have \nplayed ", Text(store, "Plane4/Review1/ReviewHeading"));
-        Assert.Equal("  ", Text(store, "Plane4/Review3/ReviewHeading"));
+        Assert.Equal("Best flight game I have \nplayed \nRated: 5 stars", Text(store, "Plane4/Review1/ReviewHeading"));
+        Assert.Equal("  \nRated: 4 stars", Text(store, "Plane4/Review3/ReviewHeading"));
         Assert.Equal("Jo", Text(store, "Plane4/Review4/ReviewerName"));
         Assert.True(Shown(store, "Plane4/Reviews") && Shown(store, "Plane4/MainGameButtons/Option7"));
         Assert.Equal(icons + 4, server.Received("/img/48x48.png").Length);
+
+        Transform plane5 = Find(store, "Plane5").transform, quad = plane5.GetChild(2);
+        Application.platform = RuntimePlatform.Android;
+        try { store.GetComponent<PlayStore>().initPlayStore("market://details?id=com.example.skies"); }
+        finally { Application.platform = RuntimePlatform.LinuxPlayer; }
+        Assert.True(AdsScene.RunUntil(() => plane5.childCount != 5 || plane5.GetChild(2) != quad));
+        Assert.Equal(5, plane5.childCount);
     }
 
     [Fact]

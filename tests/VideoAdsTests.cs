@@ -63,7 +63,7 @@ public class VideoAdsTests
         InterstitialVideo.OnAdClicked = () => calls.Add("clicked");
         InterstitialVideo.OnAdCompleted = () => calls.Add("completed");
         InterstitialVideo.OnAdDismissed = () => calls.Add("dismissed");
-        InterstitialVideo.OnAdError = message => calls.Add("error");
+        InterstitialVideo.OnAdError = message => calls.Add("error on main " + (Thread.CurrentThread.ManagedThreadId == mainThread));
         ObjectsManager screens = GameObject.Find("GarvavanAdManager").GetComponent<ObjectsManager>();
         EngineHost.Frame();
         int clicks = Count("/track/video-click"), completes = Count("/track/video-complete");
@@ -98,8 +98,15 @@ public class VideoAdsTests
         server.Answers["/gone.mp4"] = (404, "");
         video.loadAd("interstitial-2");
         Assert.True(AdsScene.RunUntil(() => calls.Count > 5));
-        Assert.Equal("error", calls[5]);
+        Assert.Equal("error on main True", calls[5]);
         Assert.False(video.isAdLoaded());
+        server.Answers["/getad/v1/"] = (200, "<VAST></VAST>");
+        video.loadAd("interstitial-3");
+        Assert.True(AdsScene.RunUntil(() => calls.Count > 6));
+        server.Answers["/getad/v1/"] = (500, "");
+        video.loadAd("interstitial-4");
+        Assert.True(AdsScene.RunUntil(() => calls.Count > 7));
+        Assert.Equal(new[] { "error on main True", "error on main True" }, calls.Skip(6));
 
         Interstitial360Video video360 = new Interstitial360Video();
         video360.loadAd("interstitial-360");

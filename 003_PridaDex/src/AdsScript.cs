@@ -261,7 +261,17 @@ namespace PridaDex
 					} else if(adType==AdType.In_App_Video){
 						type = "NV";
 					}
-					HttpWebResponse webResponse = centralAdManager.RequestAd(type, adUnitId, ratio, requestId);
+					HttpWebResponse webResponse;
+					try {
+						webResponse = centralAdManager.RequestAd(type, adUnitId, ratio, requestId);
+					} catch (WebException e) {
+						// An error status, which throws here, or no connection is a failed attempt too.
+						Utils.SetLogs("Error in Fetching Ad AdUnitID: "+(this.adUnitId)+" "+e.Message, CentralAdManager.LogLevel.Warning);
+						if (e.Response != null) e.Response.Close();
+						Thread.Sleep(10*1000);
+						num_of_attempts++;
+						continue;
+					}
 					
 					// Only HTTP 200 is parsed; any other status counts as a failed attempt.
 					if((int)webResponse.StatusCode == 200){
@@ -377,6 +387,10 @@ namespace PridaDex
 			WWW www  = new WWW(imageUrl);
 			yield return www;			
 			if(string.IsNullOrEmpty(www.error)){
+				// The icon shown until now is released as the new one replaces it.
+				if (objectName == iconObjectName && iconTex != null) {
+					Destroy (iconTex);
+				}
 				// GIF data is converted to PNG first. The 200x200 size is replaced by LoadImage
 				// with the decoded size.
 				if (imageUrl.Contains (".gif")) {
@@ -418,6 +432,13 @@ namespace PridaDex
 
 		private void DisplayAd(){
 			Utils.SetLogs("Displaying ad now for object: "+gameObject.name, CentralAdManager.LogLevel.Debug);
+			// On a refresh the image shown until now is released as the new one replaces it.
+			if (adRendered && imageTex != null) {
+				Texture shown = transform.Find (mainObjectName).GetComponent<Renderer> ().material.mainTexture;
+				if (shown != imageTex) {
+					Destroy (shown);
+				}
+			}
 			adRendered = true;
 			if (OnAdLoaded != null) {
 				OnAdLoaded();

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 
 namespace PridaDex
 {
@@ -21,8 +22,8 @@ namespace PridaDex
         static string ua = "";
         static string density = "";
         /// <summary>
-        /// -1 marks a location that was never read; GetJson only writes a location when latitude is
-        /// above 0.
+        /// -1 marks a location that was never read; GetJson writes a location once an accuracy, never
+        /// negative, has been read.
         /// </summary>
         static float latitude = -1f;
         static float longitude = -1f;
@@ -57,7 +58,7 @@ namespace PridaDex
                 height = "" + GetJavaObject().Call<int>("getH");
                 width = "" + GetJavaObject().Call<int>("getW");
                 ua = GetJavaObject().Call<string>("getUseragent");
-                density = "" + GetJavaObject().Call<float>("getPpi");
+                density = GetJavaObject().Call<float>("getPpi").ToString(CultureInfo.InvariantCulture);
             }
         }
 
@@ -141,7 +142,7 @@ namespace PridaDex
 
             // Service didn't initialize in 20 seconds
             if (maxWait < 1)
-            { yield break; }
+            { Input.location.Stop(); yield break; }
 
             // Connection has failed
             if (Input.location.status == LocationServiceStatus.Failed)
@@ -253,13 +254,12 @@ namespace PridaDex
             {
                 json = json + "\"" + "deviceId" + "\":" + deviceJson + ",";
             }
-            if (latitude > 0)
+            if (accuracy >= 0)
             {
-                // Floats are formatted with the current culture, so a locale with a comma decimal
-                // separator produces invalid JSON numbers.
-                string location = "" + "\"" + "latitude" + "\":" + latitude + ",";
-                location = location + "\"" + "longitude" + "\":" + longitude + ",";
-                location = location + "\"" + "accuracy" + "\":" + accuracy + "";
+                // Floats are written with '.' whatever the device's language, as JSON numbers need.
+                string location = "" + "\"" + "latitude" + "\":" + latitude.ToString(CultureInfo.InvariantCulture) + ",";
+                location = location + "\"" + "longitude" + "\":" + longitude.ToString(CultureInfo.InvariantCulture) + ",";
+                location = location + "\"" + "accuracy" + "\":" + accuracy.ToString(CultureInfo.InvariantCulture) + "";
                 json = json + "\"" + "location" + "\":" + "{" + location + "" + "},";
             }
             if (json.Length > 0)

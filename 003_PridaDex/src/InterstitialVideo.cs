@@ -88,9 +88,8 @@ namespace PridaDex
         }
 
         /// <summary>
-        /// Work runs on a background thread. OnAdLoaded is marshalled to the main thread through
-        /// CentralAdManager.Enqueue, while OnAdError from a download failure fires on the download
-        /// callback thread.
+        /// Work runs on a background thread. OnAdLoaded and OnAdError are marshalled to the main
+        /// thread through CentralAdManager.Enqueue.
         /// </summary>
         public void loadAd(string adUnitId)
         {
@@ -105,23 +104,32 @@ namespace PridaDex
             {
                 Utils.SetLogs("Fetching interstitial ad", CentralAdManager.LogLevel.Debug);
 
-                // A single attempt. A request exception is not caught and ends the worker thread
-                // without a callback.
-                for (int retry = 0; retry < 1; retry++)
+                // A single attempt. A failed request, or an answer with no media, reports OnAdError.
+                try
                 {
-                    HttpWebResponse httpResponse = centralAdManager.RequestAd("IV", adUnitId, 1.77, "");
-                    string readResult = new StreamReader(httpResponse.GetResponseStream()).ReadToEnd();
-                    vast = new VastParser();
-                    vast.parseVast(readResult);
-                    if (vast.inLineVideo.media.Count > 0)
+                    for (int retry = 0; retry < 1; retry++)
                     {
-                        DownloadInterstitialAdAsync(path);
-                        return;
+                        HttpWebResponse httpResponse = centralAdManager.RequestAd("IV", adUnitId, 1.77, "");
+                        string readResult = new StreamReader(httpResponse.GetResponseStream()).ReadToEnd();
+                        httpResponse.Close();
+                        vast = new VastParser();
+                        vast.parseVast(readResult);
+                        if (vast.inLineVideo.media.Count > 0)
+                        {
+                            DownloadInterstitialAdAsync(path);
+                            return;
+                        }
+                        else
+                        {
+                            Utils.SetLogs("Interstitial Ad not received", CentralAdManager.LogLevel.Warning);
+                            CentralAdManager.Enqueue(() => Error("Interstitial Ad not received"));
+                        }
                     }
-                    else
-                    {
-                        Utils.SetLogs("Interstitial Ad not received", CentralAdManager.LogLevel.Warning);
-                    }
+                }
+                catch (Exception e)
+                {
+                    Utils.SetLogs("Error in fetching Interstitial ad: " + e.Message, CentralAdManager.LogLevel.Warning);
+                    CentralAdManager.Enqueue(() => Error(e.Message));
                 }
             });
             loadAds.Start();
@@ -156,8 +164,8 @@ namespace PridaDex
         }
 
         /// <summary>
-        /// Shows the ad only when a download has finished. In every case it clears vast, so each
-        /// loaded ad can be displayed once.
+        /// Shows the ad only when a download has finished, and then clears vast, so each loaded ad
+        /// can be displayed once.
         /// </summary>
         public void displayAd()
         {
@@ -176,8 +184,8 @@ namespace PridaDex
                     return ;
                 }
                 if(objectsManager != null) objectsManager.DisplayInterstitialVideo(this, vast);
+                vast = null;
             }
-            vast = null;
         }
 
         void DownloadInterstitialAdAsync(string path)
@@ -185,9 +193,8 @@ namespace PridaDex
             if (vast != null && vast.inLineVideo.media.Count > 0)
             {
                 string url = vast.inLineVideo.media[0].videoPath;
-                string[] parts = vast.inLineVideo.media[0].videoPath.Split('.');
-                // The text after the last '.' of the URL becomes the file extension, query string
-                // included.
+                string[] parts = Path.GetFileName(new Uri(url).AbsolutePath).Split('.');
+                // The text after the last '.' of the URL's file name becomes the file extension.
                 string format = parts[parts.Length - 1];
                 // Sets a process-wide callback that accepts only certificates with no policy
                 // errors; it affects every request in the app.
@@ -216,13 +223,14 @@ namespace PridaDex
 
         void DownloadCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            ((WebClient)sender).Dispose();
             if (e.Error != null)
             {
                 Utils.SetLogs("Error in fetching Interstitial ad: "+e.Error.Message, CentralAdManager.LogLevel.Warning);
                 adLoaded = false;
                 if (OnAdError != null)
                 {
-                    OnAdError(e.Error.Message);
+                    CentralAdManager.Enqueue(() => Error(e.Error.Message));
                 }
             }
             else

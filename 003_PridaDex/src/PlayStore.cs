@@ -211,11 +211,12 @@ namespace PridaDex
 				WWW www = new WWW (screenshots [i]);
 				//yield to retrieve the actual texture
 				yield return www;
-				//store the texture for later access in a texture array
+				//store the texture for later access in a texture array; each read of www.texture
+				//makes a new texture, so it is read once
 				textureArray [i] = www.texture;
 				//scale the image according to their ratio to prevent stretching
-				int width = www.texture.width;
-				int height = www.texture.height;
+				int width = textureArray [i].width;
+				int height = textureArray [i].height;
 				Vector3 scale = screenshotObjects [i].transform.localScale;
 				// Scales depth by the texture's aspect ratio so the quad keeps the image's
 				// proportions, e.g. a 1080x1920 image multiplies the z scale by 1920/1080, about
@@ -227,7 +228,8 @@ namespace PridaDex
 				//set the shader and the next texture in the Renderer component of their respective
 				//quad
 				Renderer r = screenshotObjects [i].GetComponent<Renderer> ();
-				r.material.mainTexture = www.texture;
+				r.material.mainTexture = textureArray [i];
+				www.Dispose ();
 			}
 		}
 		/* ------------------------- End Screenshot Functions ------------------------- */
@@ -425,8 +427,10 @@ namespace PridaDex
 					else
 						tempReviewEnding = "Rated: " + reviewRating[i] + " stars";
 					// The title is wrapped to 24 characters and cut to 2 lines. The "Rated" text
-					// is added only when the wrap cuts the title short.
+					// follows on the next line, which the cut title already ends with.
 					string tempReviewTitle = ParagraphString(reviewTitle[i], 24, 2, "", tempReviewEnding);
+					if (!tempReviewTitle.EndsWith (tempReviewEnding))
+						tempReviewTitle += "\n" + tempReviewEnding;
 					tempMesh.text = tempReviewTitle;
 
 					// Temporary WWW object to retrieve the texture from the icon link from the server
@@ -729,6 +733,11 @@ namespace PridaDex
 			// numberOfImages is taken from the screenshot array again, so the quads, the textures
 			// and the rotation loops all use the same count.
 			numberOfImages = screenshots.Length;
+			// The quads of an app shown before on this screen are removed.
+			if (screenshotObjects != null) {
+				for (int i = 0; i < screenshotObjects.Length; i++)
+					Destroy (screenshotObjects [i]);
+			}
 			textureArray = new Texture2D[numberOfImages];
 			screenshotObjects = new GameObject[numberOfImages];
 			// Integer division picks the middle image as the front one, e.g. 5 images gives index

@@ -40,9 +40,10 @@ namespace PridaDex
 		/// </summary>
 		public void parseAd(string adString){
 			JSONNode jsonNode = JSON.Parse (adString);
-			// Only "image" is copied without a null check; a response without it can leave
-			// imageLink null.
-			imageLink = jsonNode ["image"];
+			if (jsonNode ["image"] != null)
+				imageLink = jsonNode ["image"];
+			else
+				imageLink = "";
 			if (jsonNode ["lp"] != null)
 				landingUrl = jsonNode ["lp"];
 			else

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using UnityEngine;
 using System.IO;
+using System.Globalization;
 
 namespace PridaDex
 {
@@ -78,9 +79,9 @@ namespace PridaDex
 
 
         /// <summary>
-        /// Follows 302 redirects by hand and returns the final URL. It returns "" when the final
-        /// status is above 400 or on a non-timeout network error, and returns the last URL reached
-        /// on a timeout.
+        /// Follows 301, 302, 303 and 307 redirects by hand and returns the final URL. It returns ""
+        /// when the final status is above 400, on a non-timeout network error or on a Location that
+        /// is empty or not a URL, and returns the last URL reached on a timeout.
         /// </summary>
         public static string DetectRedirect(string url)
         {
@@ -97,13 +98,14 @@ namespace PridaDex
                 request.Timeout = 1200;
                 HttpWebResponse response = request.GetResponse() as HttpWebResponse;
                 // Requests to 'market://' links fail, so they are returned as they are.
-                while (response.StatusCode == HttpStatusCode.Redirect)
+                while (response.StatusCode == HttpStatusCode.Redirect || response.StatusCode == HttpStatusCode.Moved
+                    || response.StatusCode == HttpStatusCode.RedirectMethod || response.StatusCode == HttpStatusCode.TemporaryRedirect)
                 {
                     var uriObject = new Uri(url);
-                    // Root is scheme and host only. The port is dropped, so a relative Location on
-                    // a non-default port resolves to the default port.
-                    string rootUrl = uriObject.Scheme + Uri.SchemeDelimiter + uriObject.Host;
+                    // Root is scheme, host and port, so a relative Location stays on the same server.
+                    string rootUrl = uriObject.GetLeftPart(UriPartial.Authority);
                     url = response.GetResponseHeader("Location");
+                    response.Close();
                     if (url[0] == '/')
                     {
                         url = rootUrl + url;
@@ -121,7 +123,9 @@ namespace PridaDex
 
                 // Status 400 itself still counts as success here, because only codes strictly
                 // above BadRequest are rejected.
-                if (response.StatusCode > HttpStatusCode.BadRequest)
+                HttpStatusCode status = response.StatusCode;
+                response.Close();
+                if (status > HttpStatusCode.BadRequest)
                 {
                     return "";
                 }
@@ -139,6 +143,11 @@ namespace PridaDex
                     return url;
                 }
 
+                return "";
+            }
+            catch (Exception exception)
+            {
+                Debug.Log(exception.Message);
                 return "";
             }
         }
@@ -189,6 +198,7 @@ namespace PridaDex
                         HttpWebResponse response = request.GetResponse() as HttpWebResponse;
                         if (response.StatusCode == System.Net.HttpStatusCode.OK)
                         {
+                            response.Close();
                             return;
                         }
                         else
@@ -273,11 +283,10 @@ namespace PridaDex
                 json += "\"adUnitId\":\"" + adUnitId + "\",";
             }
 
-            // The ratio is written with the current culture's number format, so a comma decimal
-            // separator can appear in the value.
+            // The ratio is written with '.' whatever the device's language.
             if (aspectRatio > 0)
             {
-                json += "\"aspectRatio\":\"" + aspectRatio + "\",";
+                json += "\"aspectRatio\":\"" + aspectRatio.ToString(CultureInfo.InvariantCulture) + "\",";
             }
 
             if (bundleId.Length > 0)

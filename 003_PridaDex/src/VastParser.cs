@@ -107,7 +107,11 @@ namespace PridaDex
                         // synchronously on the caller's thread.
                         if (vastTagUri.Length > 0 && iterations < 7)
                         {
-                            string response = new WebClient().DownloadString(vastTagUri);
+                            string response;
+                            using (WebClient webClient = new WebClient())
+                            {
+                                response = webClient.DownloadString(vastTagUri);
+                            }
                             parseVast(response);
                         }
                     }
@@ -201,6 +205,9 @@ namespace PridaDex
                                                 break;
                                             case "skip":
                                                 inLineVideo.skipUrl.Add(node1.InnerText);
+                                                break;
+                                            case "close":
+                                                inLineVideo.closeUrl.Add(node1.InnerText);
                                                 break;
                                             case "progress":
                                                 inLineVideo.progressUrl.Add(node1.InnerText);

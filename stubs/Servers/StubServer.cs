@@ -25,7 +25,7 @@ namespace Stubs
         public string BaseUrl { get; }
         /// <summary>Every request received, in order.</summary>
         public readonly List<Request> Requests = new List<Request>();
-        /// <summary>Answers set by the caller for a path, in place of the usual ones.</summary>
+        /// <summary>Answers set by the caller for a path, in place of the usual ones; a 3xx answer's body is its Location.</summary>
         public readonly Dictionary<string, (int status, string body)> Answers = new Dictionary<string, (int, string)>();
         public bool Print = true;
 
@@ -71,7 +71,8 @@ namespace Stubs
             int status = 200;
             byte[] answer;
             string route = req.Url.AbsolutePath;
-            if (Answers.TryGetValue(route, out var set)) { status = set.status; answer = Text(set.body); }
+            if (Answers.TryGetValue(route, out var set) && set.status / 100 == 3) { status = set.status; res.AddHeader("Location", set.body); answer = new byte[0]; }
+            else if (Answers.TryGetValue(route, out set)) { status = set.status; answer = Text(set.body); }
             else if (route.Contains("/getad/")) answer = Text(Ad(body));
             else if (route.StartsWith("/vast/")) answer = Text(File(route.Substring(6) + ".xml"));
             else if (route.StartsWith("/img/")) answer = BlankPng(route.Substring(5));

@@ -165,14 +165,14 @@ namespace UnityEngine
 
     public enum LocationServiceStatus { Stopped, Initializing, Running, Failed }
     public struct LocationInfo { public float latitude, longitude, horizontalAccuracy; }
-    /// <summary>The location service is off: isEnabledByUser is false.</summary>
+    /// <summary>The location service: off unless the host turns it on; it runs at once with the reading the host gives.</summary>
     public class LocationService
     {
-        public bool isEnabledByUser { get { return false; } }
-        public LocationServiceStatus status { get { return LocationServiceStatus.Stopped; } }
-        public LocationInfo lastData { get { return new LocationInfo(); } }
-        public void Start() { }
-        public void Stop() { }
+        public bool isEnabledByUser;
+        public LocationServiceStatus status { get; private set; }
+        public LocationInfo lastData;
+        public void Start() { if (isEnabledByUser) status = LocationServiceStatus.Running; }
+        public void Stop() { status = LocationServiceStatus.Stopped; }
     }
 
     /// <summary>Touches and the mouse button are what the host sets for the next frames.</summary>

@@ -48,6 +48,7 @@ namespace UnityEngine
                 c.gameObject.components.Remove(c);
                 c.destroyed = true;
             }
+            else o.destroyed = true;
         }
 
         /// <summary>A copy of the object with its children and components, placed at the scene's root.</summary>

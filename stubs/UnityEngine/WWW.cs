@@ -30,6 +30,8 @@ namespace UnityEngine
             });
         }
 
+        public void Dispose() { }
+
         public Texture2D texture
         {
             get
