@@ -105,8 +105,8 @@ namespace MimeZo
 
 
 				// Scene start times are milliseconds since the Unix epoch in UTC.
-				var sceneStartTimeDateTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-				sceneStartUnixTime = (long)(DateTime.UtcNow - sceneStartTimeDateTime).TotalMilliseconds;
+				var unixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+				sceneStartUnixTime = (long)(DateTime.UtcNow - unixEpoch).TotalMilliseconds;
 			}
 			else
 			{
@@ -134,11 +134,11 @@ namespace MimeZo
 			{
 				startEndEventsDict = new Dictionary<string, StartEndEvents>();
 			}
-			StartEndEvents startTime = new StartEndEvents(eventName, Time.time);
+			StartEndEvents timedEvent = new StartEndEvents(eventName, Time.time);
 			string newId = Guid.NewGuid().ToString();
 			// Every call gets a fresh GUID key, so starting the same event name twice gives two
 			// independent timers.
-			startEndEventsDict.Add(newId, startTime);
+			startEndEventsDict.Add(newId, timedEvent);
 			return newId;
 		}
 		public static string startEvent(string eventName, Dictionary<string, string> filters)
@@ -147,9 +147,9 @@ namespace MimeZo
 			{
 				startEndEventsDict = new Dictionary<string, StartEndEvents>();
 			}
-			StartEndEvents startTime = new StartEndEvents(eventName, filters, Time.time);
+			StartEndEvents timedEvent = new StartEndEvents(eventName, filters, Time.time);
 			string newId = Guid.NewGuid().ToString();
-			startEndEventsDict.Add(newId, startTime);
+			startEndEventsDict.Add(newId, timedEvent);
 			return newId;
 		}
 		/// <summary>
@@ -266,7 +266,7 @@ namespace MimeZo
 		/// </summary>
 		private static void registerEventHelper(EventClass singleEvent)
 		{
-			Scene sceneData = SceneManager.GetActiveScene();
+			Scene activeScene = SceneManager.GetActiveScene();
 
 			lock (dataLock)
 			{
@@ -285,7 +285,7 @@ namespace MimeZo
 
 				if (index == data.sceneData.Count)
 				{
-					SceneData newSceneData = new SceneData(sceneData.name, sceneId, sceneToken, sceneStartUnixTime);
+					SceneData newSceneData = new SceneData(activeScene.name, sceneId, sceneToken, sceneStartUnixTime);
 					newSceneData.addEventToScene(singleEvent);
 					data.sceneData.Add(newSceneData);
 				}
@@ -329,7 +329,7 @@ namespace MimeZo
 				// Numbers are written with '.' whatever the device's language, as JSON and the
 				// "x,y,z" positions need.
 				Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
-				SessionData tempData = new SessionData();
+				SessionData tempData;
 				lock (dataLock)
 				{
 					tempData = data;
@@ -520,7 +520,7 @@ namespace MimeZo
 		{
 			SessionData tempData = new SessionData();
 			JSONNode jobj = JSON.Parse(query);
-			string token = (string)jobj["Token"];
+			string token = jobj["Token"];
 
 			// Time is written unquoted; like SceneTime it is read as text and parsed as a long.
 			tempData.sessionStartTime = long.Parse((string)jobj["Time"]);
@@ -533,22 +533,22 @@ namespace MimeZo
 			{
 				if (jobj["Extra"]["location"] != null)
 				{
-					tempData.location = (string)jobj["Extra"]["location"];
+					tempData.location = jobj["Extra"]["location"];
 				}
 				if (jobj["Extra"]["connection"] != null)
 				{
-					tempData.connection = (string)jobj["Extra"]["connection"];
+					tempData.connection = jobj["Extra"]["connection"];
 				}
 			}
 			//scenes
 			for (int sceneIndex = 0; sceneIndex < jobj["Scenes"].Count; sceneIndex++)
 			{
-				JSONNode scenes = jobj["Scenes"][sceneIndex];
-				string sceneId = (string)scenes["SceneId"];
-				string sceneName = (string)scenes["SceneName"];
-				string sceneToken = (string)scenes["SceneToken"];
+				JSONNode scene = jobj["Scenes"][sceneIndex];
+				string sceneId = scene["SceneId"];
+				string sceneName = scene["SceneName"];
+				string sceneToken = scene["SceneToken"];
 				// SceneTime is written unquoted, but here it is read as text and parsed as a long.
-				long sceneStartTime = long.Parse((string)scenes["SceneTime"]);
+				long sceneStartTime = long.Parse((string)scene["SceneTime"]);
 
 				SceneData sceneData = new SceneData(sceneName, sceneId, sceneToken, sceneStartTime);
 
@@ -556,10 +556,10 @@ namespace MimeZo
 				JSONNode events = jobj["Scenes"][sceneIndex]["Events"];
 				for (int eventIndex = 0; eventIndex < events["EventName"].Count; eventIndex++)
 				{
-					string EventName = (string)events["EventName"][eventIndex];
+					string EventName = events["EventName"][eventIndex];
 					float GameTime = events["GameTime"][eventIndex].AsFloat;
-					string EventTime = (string)events["EventTime"][eventIndex];
-					string Position = (string)events["Position"][eventIndex];
+					string EventTime = events["EventTime"][eventIndex];
+					string Position = events["Position"][eventIndex];
 
 					string[] positionArray = Position.Split(',');
 					Vector3 newPosition = new Vector3(float.Parse(positionArray[0]), float.Parse(positionArray[1]), float.Parse(positionArray[2]));
@@ -663,8 +663,8 @@ namespace MimeZo
 			// Seconds are counted from 08:00 UTC on 1 Jan 1970, not from midnight. Stored values
 			// and this comparison use the same base. This value is in seconds, while scene times
 			// are in milliseconds.
-			var timeDateTime = new DateTime(1970, 1, 1, 8, 0, 0, DateTimeKind.Utc);
-			long timeNow = (long)(DateTime.UtcNow - timeDateTime).TotalSeconds;
+			var sessionTimeBase = new DateTime(1970, 1, 1, 8, 0, 0, DateTimeKind.Utc);
+			long timeNow = (long)(DateTime.UtcNow - sessionTimeBase).TotalSeconds;
 
 			string sessionKey = "";
 			string sessionTime = "";
@@ -790,7 +790,7 @@ namespace MimeZo
 					using (StreamReader sr = new StreamReader(stream))
 					{
 
-						String tempRes = (String)sr.ReadToEnd();
+						String tempRes = sr.ReadToEnd();
 						JSONNode jobj = JSON.Parse(tempRes);
 						if(jobj == null)
 							Utils.SetLogs("Error in sending Analytics Data to server: " + e.Message, DataCollector.LogLevel.Warning);
