@@ -113,10 +113,10 @@ namespace PridaDex
 				// (WWTL to WWBL), giving fractions from 0 to 1. For example, a hit a quarter of
 				// the way across maps to x = 128. Vector2 drops z, so the corners must differ in x
 				// and y.
-				float i1 = (Vector2.Dot(locationHit-cornerPoints[0], cornerPoints[1] - cornerPoints[0])) / (Vector2.SqrMagnitude(cornerPoints[1] - cornerPoints[0]));
-				float i2 = (Vector2.Dot(locationHit-cornerPoints[0], cornerPoints[2] - cornerPoints[0])) / (Vector2.SqrMagnitude(cornerPoints[2] - cornerPoints[0]));
+				float xFraction = (Vector2.Dot(locationHit-cornerPoints[0], cornerPoints[1] - cornerPoints[0])) / (Vector2.SqrMagnitude(cornerPoints[1] - cornerPoints[0]));
+				float yFraction = (Vector2.Dot(locationHit-cornerPoints[0], cornerPoints[2] - cornerPoints[0])) / (Vector2.SqrMagnitude(cornerPoints[2] - cornerPoints[0]));
 				// Scaled to 512 to match the 512x512 external texture made in SetupWebview.
-				ClickOnWebView((int)(i1 * 512f), (int)(i2 * 512f));
+				ClickOnWebView((int)(xFraction * 512f), (int)(yFraction * 512f));
 			}else if (didHit){
 				int actionPerformed = -1;
 				if (hit.collider.gameObject.GetInstanceID() == webviewButtons[0].GetInstanceID()){
@@ -325,12 +325,12 @@ namespace PridaDex
 		private ObjectsManagerBase GetObjectsManager()
 		{
 			
-			GameObject tempObject = GameObject.Find(Utils.OWNER_NAME + "AdManager");
-			if (tempObject == null){
+			GameObject managerObject = GameObject.Find(Utils.OWNER_NAME + "AdManager");
+			if (managerObject == null){
 				Utils.SetLogs("AdManager not found. Did you change the prefab name", CentralAdManager.LogLevel.Warning);
 				return null;
 			}
-			ObjectsManagerBase objManager = tempObject.GetComponent<ObjectsManagerBase>();
+			ObjectsManagerBase objManager = managerObject.GetComponent<ObjectsManagerBase>();
 				
 			if (objManager == null) {
 				return null;

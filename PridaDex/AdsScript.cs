@@ -235,7 +235,7 @@ namespace PridaDex
 		private IEnumerator FetchAd ()
 		{
 			adRendered = false;
-			Device device = Device.GetInstance ();
+			Device.GetInstance ();
 			// If no device id is known yet, waits one second before the first request.
 			if (Device.GetDeviceId().Count == 0) {
 				float timeNow = Time.realtimeSinceStartup;

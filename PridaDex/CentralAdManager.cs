@@ -284,7 +284,7 @@ namespace PridaDex
                         // 1.414 = 99, so at distance 10 the factor is 0.5 * ln10 / ln99 = 0.25 and
                         // the volume is 0.75. The factor is capped at 0.95, so the volume never
                         // drops below 0.05.
-                        float multFactor = 0.5f * (float)(Mathf.Log(cameraDistance) / Mathf.Log((float)(MAX_IMPRESSION_DISTANCE * impressionDist)));
+                        float multFactor = 0.5f * (Mathf.Log(cameraDistance) / Mathf.Log((float)(MAX_IMPRESSION_DISTANCE * impressionDist)));
                         if (multFactor > 0.95)
                         {
                             multFactor = 0.95f;
@@ -343,7 +343,7 @@ namespace PridaDex
                 mainGameCamera = Camera.main;
             }
             bool isHit = Physics.Raycast(mainGameCamera.transform.position, mainGameCamera.transform.forward, out hit);
-            int flag = 0;
+            int gazeOnUnit = 0;
             if (isHit)
             {
                 GameObject objectHit = hit.transform.gameObject;
@@ -356,7 +356,7 @@ namespace PridaDex
                         && hit.distance < MAX_CLICK_DISTANCE * impressionDist
                         && !adScript.adClicked && adScript.adRendered)
                     {
-                        flag = 1;
+                        gazeOnUnit = 1;
                         // The first poll on a new unit only starts the timer; the progress bar
                         // appears from the next poll.
                         if (underClickObject != index)
@@ -388,7 +388,7 @@ namespace PridaDex
                 ShowStripes(false);
             }
 
-            if (flag == 0)
+            if (gazeOnUnit == 0)
             {
                 ShowStripes(false);
                 underClickObject = -1;
@@ -444,8 +444,8 @@ namespace PridaDex
             Vector3 camPos = mainGameCamera.transform.position;
             // Places the bar on the line to the hit point at min(5, distance/2) from the camera;
             // for a hit 4 units away that is 2 units out. Its scale grows with that same distance.
-            Vector3 radius = camPos + (objectHit.point - camPos) * Math.Min(5, objectHit.distance / 2) / objectHit.distance;
-            progressBarNew.transform.position = radius;
+            Vector3 barPosition = camPos + (objectHit.point - camPos) * Math.Min(5, objectHit.distance / 2) / objectHit.distance;
+            progressBarNew.transform.position = barPosition;
             progressBarNew.transform.localScale = new Vector3(0.01f, 0.01f, 0.01f) * Math.Min(5, objectHit.distance / 2);
             Renderer rendererNew = progressBarNew.GetComponent<Renderer>();
             if (rendererNew.enabled)

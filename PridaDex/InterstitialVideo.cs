@@ -198,7 +198,7 @@ namespace PridaDex
                 string format = parts[parts.Length - 1];
                 // Sets a process-wide callback that accepts only certificates with no policy
                 // errors; it affects every request in the app.
-                ServicePointManager.ServerCertificateValidationCallback = delegate (object sender2, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors)
+                ServicePointManager.ServerCertificateValidationCallback = delegate (object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors)
                 {
                     return sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
                 };

@@ -304,11 +304,11 @@ namespace PridaDex
 						// ".../id123?x=1" gives "123".
 						string[] strArray = urlApp.Split(new string[] { "/id" }, StringSplitOptions.None);
 
-						string temp = strArray [1];
+						string idAndQuery = strArray [1];
 
-						Debug.Log ("Webview Debug: id found is: " + temp);
+						Debug.Log ("Webview Debug: id found is: " + idAndQuery);
 
-						appStoreId = temp.Split ('?') [0];
+						appStoreId = idAndQuery.Split ('?') [0];
 					}
 					else {
 
@@ -349,9 +349,9 @@ namespace PridaDex
 					option3.GetComponent<Renderer> ().enabled = false;
 					option3.GetComponent<Collider> ().enabled = false;
 
-					Vector3 temp1 = buttons.transform.localPosition;
-					temp1[2] = -0.16f;
-					buttons.transform.localPosition = temp1;
+					Vector3 buttonsPosition = buttons.transform.localPosition;
+					buttonsPosition[2] = -0.16f;
+					buttons.transform.localPosition = buttonsPosition;
 					StartCoroutine (GetAppstoreAppDetails ());
 				}
 			}
@@ -380,13 +380,13 @@ namespace PridaDex
 				//Enable all the respective review related objects
 				GameObject reviewHeading = reviewPlane.transform.Find ("Reviews").gameObject;
 
-				Renderer temp = reviewHeading.GetComponent<Renderer>();
-				temp.enabled = true;
+				Renderer reviewRenderer = reviewHeading.GetComponent<Renderer>();
+				reviewRenderer.enabled = true;
 
 				GameObject reviewLine = reviewPlane.transform.Find ("HighlightLine").gameObject;
 
-				temp = reviewLine.GetComponent<Renderer>();
-				temp.enabled = true;
+				reviewRenderer = reviewLine.GetComponent<Renderer>();
+				reviewRenderer.enabled = true;
 
 				reviewPlane.transform.Find ("MainGameButtons").gameObject.transform.Find ("Option7").gameObject.GetComponent<Renderer>().enabled = true;
 				reviewPlane.transform.Find ("MainGameButtons").gameObject.transform.Find ("Option7").gameObject.GetComponent<Collider>().enabled = true;
@@ -579,13 +579,13 @@ namespace PridaDex
 					screenshots[i] = screenshotLinks[i].Value;
 				}
 
-				title = (string)responseJson ["trackCensoredName"];
-				description = (string)responseJson ["description"];
-				developer = (string)responseJson ["artistName"];
+				title = responseJson ["trackCensoredName"];
+				description = responseJson ["description"];
+				developer = responseJson ["artistName"];
 				rating = responseJson ["averageUserRating"].AsFloat;
 				ratingNumbers = responseJson ["userRatingCount"].Value;
-				price = (string)responseJson ["formattedPrice"];
-				contentRating = (string)responseJson ["contentAdvisoryRating"];
+				price = responseJson ["formattedPrice"];
+				contentRating = responseJson ["contentAdvisoryRating"];
 
 				numberOfReviews = 0;
 
@@ -632,9 +632,9 @@ namespace PridaDex
 				JSONNode responseJson = JSON.Parse (wrGETURL.text);
 
 				// Set the price, ratingNumbers, screenshots
-				price = (string)responseJson ["price"];
+				price = responseJson ["price"];
 
-				ratingNumbers = (string)responseJson ["ratingNumbers"];
+				ratingNumbers = responseJson ["ratingNumbers"];
 
 				JSONNode screenshotLinks = responseJson ["screenShots"];
 				numberOfImages = 0;
@@ -656,22 +656,22 @@ namespace PridaDex
 				}
 
 				// Set the developer name of the app
-				developer = (string)responseJson ["developer"];
+				developer = responseJson ["developer"];
 
 				// Set the title of the app
-				title = (string)responseJson ["title"];
+				title = responseJson ["title"];
 
 				// Set the content rating of the app
-				contentRating = (string)responseJson ["contentRating"];
+				contentRating = responseJson ["contentRating"];
 
 				// Set the link to the logo
 				logoLink = CorrectUrlStructure((string)responseJson ["logoLink"]);
 
 				// Set the description of the app
-				description = (string)responseJson ["description"];
+				description = responseJson ["description"];
 
 				// Set the Downloads
-				downloads = (string)responseJson ["downloads"];
+				downloads = responseJson ["downloads"];
 
 				// Set the app's rating
 				rating = responseJson ["rating"].AsFloat;
@@ -704,17 +704,17 @@ namespace PridaDex
 				for(int i = 0; i < numberOfReviews; i++)
 				{
 					JSONNode review = reviews[i];
-					reviewerName[i] = (string)review ["author"];
-					reviewRating[i] = (string)review ["rating"];
+					reviewerName[i] = review ["author"];
+					reviewRating[i] = review ["rating"];
 
 					// A missing title becomes a single space, so ParagraphString always gets a
 					// string.
 					if(review["reviewTitle"] != null)
-						reviewTitle[i] = (string)review["reviewTitle"];
+						reviewTitle[i] = review["reviewTitle"];
 					else
 						reviewTitle[i] = " ";
 
-					reviewDescription[i] = (string)review["review"];
+					reviewDescription[i] = review["review"];
 
 					// CorrectUrlStructure calls Substring(0, 4) without a length check, so this
 					// link must be at least 4 characters. A null link throws.
@@ -749,21 +749,21 @@ namespace PridaDex
 			for(int i = 0; i < numberOfImages; i++)
 			{
 				// Create an instance of the TV prefab
-				GameObject screen1 = Instantiate (starTrooper);
-				Renderer screenRenderer = screen1.GetComponent<Renderer> ();
+				GameObject screen = Instantiate (starTrooper);
+				Renderer screenRenderer = screen.GetComponent<Renderer> ();
 				screenRenderer.enabled = true;
-				Collider screenCollider = screen1.GetComponent<Collider> ();
+				Collider screenCollider = screen.GetComponent<Collider> ();
 				screenCollider.enabled = true;
 
-				screenshotObjects [i] = screen1;
+				screenshotObjects [i] = screen;
 
 				// Set the TV object as a child of the Plane5 gameobject
-				screen1.transform.parent = transform.Find ("Plane5").gameObject.transform;
+				screen.transform.parent = transform.Find ("Plane5").gameObject.transform;
 
-				screen1.transform.localEulerAngles = starTrooper.transform.localEulerAngles;
+				screen.transform.localEulerAngles = starTrooper.transform.localEulerAngles;
 
 				// Position the TV simulating the rotation to create a fluid carousel animation
-				screen1.transform.localPosition = new Vector3 (0, -5 - 5 * Math.Abs(i - imageAtFront), 5 * (i - imageAtFront));
+				screen.transform.localPosition = new Vector3 (0, -5 - 5 * Math.Abs(i - imageAtFront), 5 * (i - imageAtFront));
 			}
 
 			StartCoroutine("FetchTexture");

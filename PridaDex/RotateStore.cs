@@ -40,12 +40,12 @@ public class RotateStore : MonoBehaviour {
 	}
 
 	void CloseStore() {
-		GameObject check = GameObject.Find (Utils.OWNER_NAME + "AdManager");
-		if(check == null) {
+		GameObject managerObject = GameObject.Find (Utils.OWNER_NAME + "AdManager");
+		if(managerObject == null) {
 			Utils.SetLogs("AdManager not found. Did you change the prefab name", CentralAdManager.LogLevel.Warning);
 		}
 		else {
-			ObjectsManagerBase manager = check.GetComponent<ObjectsManagerBase>();
+			ObjectsManagerBase manager = managerObject.GetComponent<ObjectsManagerBase>();
 			if(manager == null) {
 				return;
 			}
@@ -133,8 +133,8 @@ public class RotateStore : MonoBehaviour {
 
 	void ClickOption() {
 		if (centralAdManager == null) {
-			GameObject managerObject = GameObject.Find ("GarvavanAdManager");
-			centralAdManager = managerObject.GetComponent<CentralAdManager> () as CentralAdManager;
+			GameObject managerObject = GameObject.Find (Utils.OWNER_NAME + "AdManager");
+			centralAdManager = managerObject.GetComponent<CentralAdManager> ();
 		}
 
 		RaycastHit hit = new RaycastHit();
@@ -146,7 +146,7 @@ public class RotateStore : MonoBehaviour {
 					// records hitTime and optionHit.
 					if(optionHit == i) {
 						Transform progress = transform.Find("Main Camera").Find("Progress"); 
-						MeshRenderer rend = progress.GetComponent<MeshRenderer>() as MeshRenderer;
+						MeshRenderer rend = progress.GetComponent<MeshRenderer>();
 						if(rend){
 							rend.enabled = true;
 							// Ring fills over two seconds: after 0.5 s cutoff is 0.75, after 2 s
@@ -171,7 +171,7 @@ public class RotateStore : MonoBehaviour {
 								if(clickTime == 0f) clickTime = Time.realtimeSinceStartup;
 								Transform notificationList = transform.Find("Plane1").Find("InterestNotification");
 								for (int j=0; j<notificationList.childCount; j++) {
-									MeshRenderer rend1 = notificationList.GetChild (j).GetComponent<MeshRenderer> () as MeshRenderer;
+									MeshRenderer rend1 = notificationList.GetChild (j).GetComponent<MeshRenderer> ();
 									if (rend1 != null && rend1.enabled == false) {
 										rend1.enabled = true;
 									}
@@ -216,7 +216,7 @@ public class RotateStore : MonoBehaviour {
 						}
 					} else {
 						Transform progress = transform.Find("Main Camera").Find("Progress"); 
-						MeshRenderer rend = progress.GetComponent<MeshRenderer>() as MeshRenderer;
+						MeshRenderer rend = progress.GetComponent<MeshRenderer>();
 						if(rend){
 							rend.enabled = false;
 							rend.material.SetFloat("_Cutoff", 1f);
@@ -231,7 +231,7 @@ public class RotateStore : MonoBehaviour {
 			// Looking away hides the ring and clears the pending option, so gaze time does not
 			// carry over.
 			Transform progress = transform.Find("Main Camera").Find("Progress"); 
-			MeshRenderer rend = progress.GetComponent<MeshRenderer>() as MeshRenderer;
+			MeshRenderer rend = progress.GetComponent<MeshRenderer>();
 			if(rend){
 				rend.enabled = false;
 				rend.material.SetFloat("_Cutoff", 1f);

@@ -49,27 +49,27 @@ namespace PridaDex
                 {
                     // GetComponentsInChildren includes the InvisibleBox transform itself, so the
                     // name checks run over it as well as its descendants.
-                    Transform[] parentTransforms = trans.gameObject.GetComponentsInChildren<Transform>();
-                    foreach (Transform parentTransform in parentTransforms)
+                    Transform[] boxTransforms = trans.gameObject.GetComponentsInChildren<Transform>();
+                    foreach (Transform boxTransform in boxTransforms)
                     {
-                        if (parentTransform.gameObject.name == "BottomLeft")
+                        if (boxTransform.gameObject.name == "BottomLeft")
                         {
-                            points[0] = parentTransform.position;
+                            points[0] = boxTransform.position;
                         }
 
-                        if (parentTransform.gameObject.name == "BottomRight")
+                        if (boxTransform.gameObject.name == "BottomRight")
                         {
-                            points[1] = parentTransform.position;
+                            points[1] = boxTransform.position;
                         }
 
-                        if (parentTransform.gameObject.name == "TopLeft")
+                        if (boxTransform.gameObject.name == "TopLeft")
                         {
-                            points[2] = parentTransform.position;
+                            points[2] = boxTransform.position;
                         }
 
-                        if (parentTransform.gameObject.name == "TopRight")
+                        if (boxTransform.gameObject.name == "TopRight")
                         {
-                            points[3] = parentTransform.position;
+                            points[3] = boxTransform.position;
                         }
                     }
                 }
@@ -311,13 +311,13 @@ namespace PridaDex
         /// </summary>
         public static Boolean IsPointOnScreen(Camera cameraUsed, Vector3 point)
         {
-            Transform[] arr = cameraUsed.gameObject.GetComponentsInChildren<Transform>(false);
-            Boolean withoutCamera = false;
-            if (arr.Length > 0)
+            Transform[] cameraTransforms = cameraUsed.gameObject.GetComponentsInChildren<Transform>(false);
+            Boolean cameraFound = false;
+            if (cameraTransforms.Length > 0)
             {
-                for (int i = 0; i < arr.Length; i++)
+                for (int i = 0; i < cameraTransforms.Length; i++)
                 {
-                    Transform trans = arr[i];
+                    Transform trans = cameraTransforms[i];
                     Camera camera = trans.gameObject.GetComponent<Camera>();
                     if (camera != null)
                     {
@@ -330,12 +330,12 @@ namespace PridaDex
                         }
                         // This is set once a camera is found and tested, so a failed child camera
                         // check suppresses the root camera fallback.
-                        withoutCamera = true;
+                        cameraFound = true;
                     }
                 }
             }
 
-            if (withoutCamera == false)
+            if (cameraFound == false)
             {
                 Vector3 viewpoint = cameraUsed.WorldToViewportPoint(point);
                 if ((viewpoint.z > 0) && new Rect(0, 0, 1, 1).Contains(viewpoint))

@@ -54,20 +54,20 @@ namespace PridaDex
                 xdoc.XmlResolver = null;
                 xdoc.LoadXml(vastXml);
 
-                XmlNodeList node = xdoc.GetElementsByTagName("VAST");
+                XmlNodeList vastNodes = xdoc.GetElementsByTagName("VAST");
                 XmlNode vastNode = null;
-                if (node.Count > 0)
+                if (vastNodes.Count > 0)
                 {
-                    vastNode = node[0];
+                    vastNode = vastNodes[0];
                 }
 
                 if (vastNode != null)
                 {
-                    XmlNodeList adNode = xdoc.GetElementsByTagName("Ad");
+                    XmlNodeList adNodes = xdoc.GetElementsByTagName("Ad");
 
-                    if (adNode.Count > 0)
+                    if (adNodes.Count > 0)
                     {
-                        XmlNode innerAdNode = adNode[0];
+                        XmlNode innerAdNode = adNodes[0];
 
                         // Only the first Ad element is read, and only its first child, which is
                         // expected to be Wrapper or InLine.
@@ -162,10 +162,10 @@ namespace PridaDex
                                 }
                                 break;
                             case "TrackingEvents":
-                                IEnumerator innerChildNodes = node.ChildNodes.GetEnumerator();
-                                while (innerChildNodes.MoveNext())
+                                IEnumerator trackingNodes = node.ChildNodes.GetEnumerator();
+                                while (trackingNodes.MoveNext())
                                 {
-                                    XmlNode node1 = (XmlNode)innerChildNodes.Current;
+                                    XmlNode node1 = (XmlNode)trackingNodes.Current;
 
                                     if (node1.Name == "Tracking")
                                     {
@@ -220,10 +220,10 @@ namespace PridaDex
                                 }
                                 break;
                             case "VideoClicks":
-                                IEnumerator innerChildNodes1 = node.ChildNodes.GetEnumerator();
-                                while (innerChildNodes1.MoveNext())
+                                IEnumerator clickNodes = node.ChildNodes.GetEnumerator();
+                                while (clickNodes.MoveNext())
                                 {
-                                    XmlNode node1 = (XmlNode)innerChildNodes1.Current;
+                                    XmlNode node1 = (XmlNode)clickNodes.Current;
                                     if (node1.Name == "ClickThrough")
                                     {
                                         if (vastTagUri.Length <= 0)
@@ -243,10 +243,10 @@ namespace PridaDex
                                     break;
                                 }
 
-                                IEnumerator innerChildNodes2 = node.ChildNodes.GetEnumerator();
-                                while (innerChildNodes2.MoveNext())
+                                IEnumerator mediaNodes = node.ChildNodes.GetEnumerator();
+                                while (mediaNodes.MoveNext())
                                 {
-                                    XmlNode node1 = (XmlNode)innerChildNodes2.Current;
+                                    XmlNode node1 = (XmlNode)mediaNodes.Current;
                                     Mediafile mediaFile = new Mediafile();
                                     mediaFile.videoPath = node1.InnerText;
                                     XmlAttributeCollection attrCollection = node1.Attributes;
