@@ -19,7 +19,7 @@ static class SalsaExample
         AudioSource audio = sprite.AddComponent<AudioSource>();
         GameObject target = new GameObject("Target");
 
-        // S1 and S5: a state on the 2D sprite.
+        // A state on the 2D sprite: RandomEyes2D settings and Salsa2D.
         Fsm fsm2d = new Fsm(sprite);
         fsm2d.AddAction(new RandomEyes2dSetBlink()).status = true;
         fsm2d.AddAction(new RandomEyes2dSetLookTarget()).lookTarget = target;
@@ -31,7 +31,7 @@ static class SalsaExample
         Console.WriteLine("RandomEyes2D: blink " + eyes2d.blink + ", look target " + eyes2d.lookTarget.name + ", Lids order " + eyes2d.orderInLayer[RandomEyes2D.SpriteRend.Lids]);
         Console.WriteLine("Salsa2D: audio playing " + audio.isPlaying);
 
-        // S2 and S3: a state on the character with an eye instance and a custom-shapes instance.
+        // A state on the character with an eye instance and a custom-shapes instance.
         Fsm fsm3d = new Fsm(character);
         fsm3d.AddAction(new RandomEyes3dLook()).lookPosition = RandomEyesLook.Position.UpLeft;
         fsm3d.AddAction(new RandomEyes3dSetBlinkSpeed()).blinkSpeed = 4f;
@@ -46,7 +46,7 @@ static class SalsaExample
             Console.WriteLine("RandomEyes3D (custom shapes only " + r.useCustomShapesOnly + "): look " + r.lookPosition + ", blink speed " + r.blinkSpeed
                 + ", custom shape '" + r.customShapeName + "', groups " + string.Join(",", r.groups.Keys));
 
-        // S4: look-position events and conversion.
+        // Look-position events and conversion.
         Fsm fsmLook = new Fsm(character);
         RandomEyesLookSwitch lookSwitch = fsmLook.AddAction(new RandomEyesLookSwitch());
         lookSwitch.lookPosition = (int)RandomEyesLook.Position.Left;

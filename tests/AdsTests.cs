@@ -30,7 +30,7 @@ public class AdsTests
     static Renderer RendererOf(AdsScript unit, string path) { return unit.transform.Find(path).GetComponent<Renderer>(); }
 
     [Fact]
-    public void A1_TheRequestCarriesUserFieldsWhenSetAndDeviceFieldsOnDevice()
+    public void TheRequestCarriesUserFieldsWhenSetAndDeviceFieldsOnDevice()
     {
         CentralAdManager.SetAge(0);
         CentralAdManager.SetGender("");
@@ -93,7 +93,7 @@ public class AdsTests
     }
 
     [Fact]
-    public void A2_StillAndNativeUnitsShowTheirImageIconAndTexts()
+    public void StillAndNativeUnitsShowTheirImageIconAndTexts()
     {
         AdsScript still = AdsScene.Unit("A2still", AdsScript.AdType.In_App_Still, new Vector3(-2, 0, 5));
         AdsScript native = AdsScene.Unit("A2native", AdsScript.AdType.Native, new Vector3(2, 0, 5));
@@ -128,16 +128,16 @@ public class AdsTests
     }
 
     [Fact]
-    public void A3_AViewableUnitCountsOneImpressionWithTheTimeAndRefreshes()
+    public void AViewableUnitCountsOneImpressionWithTheTimeAndRefreshes()
     {
-        AdsScript unit = AdsScene.Unit("A3", AdsScript.AdType.In_App_Still, new Vector3(0, 0, 5));
+        AdsScript unit = AdsScene.Unit("Refreshing", AdsScript.AdType.In_App_Still, new Vector3(0, 0, 5));
         unit.refreshInterval = 1;
         int before = Count("/track/impression");
         Assert.True(AdsScene.RunUntil(() => Count("/track/impression") > before));
         Assert.Matches(new Regex(@"ts=\d{13}$"), server.Received("/track/impression").Last().Path);
         Texture first = RendererOf(unit, "AdContainer/AdImage").material.mainTexture;
         server.Answers["/getad/v1/"] = (200, "{\"image\": \"" + server.BaseUrl + "img/320x168.png\", \"title\": \"Second\"}");
-        Assert.True(AdsScene.RunUntil(() => AdRequests("unit-A3").Length == 2));
+        Assert.True(AdsScene.RunUntil(() => AdRequests("unit-Refreshing").Length == 2));
         Assert.Equal(before + 1, Count("/track/impression"));
         Assert.True(AdsScene.RunUntil(() => unit.transform.Find("Title").GetComponent<TextMesh>().text.StartsWith("Second")));
         Assert.Equal(320, RendererOf(unit, "AdContainer/AdImage").material.mainTexture.width);
@@ -169,9 +169,9 @@ public class AdsTests
     }
 
     [Fact]
-    public void A4_ATouchClicksOnceTracksAndOpensTheLandingPage()
+    public void ATouchClicksOnceTracksAndOpensTheLandingPage()
     {
-        AdsScript unit = AdsScene.Unit("A4", AdsScript.AdType.In_App_Still, new Vector3(0, 0, 5));
+        AdsScript unit = AdsScene.Unit("Touched", AdsScript.AdType.In_App_Still, new Vector3(0, 0, 5));
         Assert.True(AdsScene.RunUntil(() => unit.IsAdLoaded()));
         int clicks = Count("/track/click");
         for (int i = 0; i < 2; i++)
@@ -205,7 +205,7 @@ public class AdsTests
     }
 
     [Fact]
-    public void A4_AGazeClicksAfterThreeSecondsWithTheProgressBar()
+    public void AGazeClicksAfterThreeSecondsWithTheProgressBar()
     {
         Assert.InRange(GazeSecondsToClick(false), 3f, 3.5f);
         Assert.Equal(new[] { server.BaseUrl + "landing" }, Application.openedUrls);

@@ -65,7 +65,7 @@ public class AnalyticsTests
     }
 
     [Fact]
-    public void M1_StartResumesASessionUnder600SecondsOldAndRenewsAnOlderOne()
+    public void StartResumesASessionUnder600SecondsOldAndRenewsAnOlderOne()
     {
         PlayerPrefs.SetString(Config.PLAYERPERF_KEY, "kept-session");
         long started = SessionClock() - 590;
@@ -83,7 +83,7 @@ public class AnalyticsTests
     }
 
     [Fact]
-    public void M2_EventsAreMirroredTimedFromTheSceneStartAndKeptPerScene()
+    public void EventsAreMirroredTimedFromTheSceneStartAndKeptPerScene()
     {
         StartGame();
         EngineHost.Frame(1f);
@@ -123,7 +123,7 @@ public class AnalyticsTests
     }
 
     [Fact]
-    public void M3_EachWriteAppendsOneJsonLineWithTheSessionAndDevice()
+    public void EachWriteAppendsOneJsonLineWithTheSessionAndDevice()
     {
         StartGame();
         AnalyticsManager.startScene("1");
@@ -144,7 +144,7 @@ public class AnalyticsTests
     }
 
     [Fact]
-    public void M4_PostMergesBatchesOfOneSessionAndA200DeletesTheBackup()
+    public void PostMergesBatchesOfOneSessionAndA200DeletesTheBackup()
     {
         StartGame();
         AnalyticsManager.startScene("1");

@@ -18,7 +18,7 @@ public class SalsaActionsTests
     }
 
     [Fact]
-    public void S1_RandomEyes2dSettingsReachTheComponentAndFinish()
+    public void RandomEyes2dSettingsReachTheComponentAndFinish()
     {
         GameObject go = new GameObject("sprite");
         RandomEyes2D eyes = go.AddComponent<RandomEyes2D>();
@@ -45,7 +45,7 @@ public class SalsaActionsTests
     }
 
     [Fact]
-    public void S2_EyeActionsGoToTheOnlyInstanceOrToEyeInstancesAmongSeveral()
+    public void EyeActionsGoToTheOnlyInstanceOrToEyeInstancesAmongSeveral()
     {
         GameObject single = new GameObject("single");
         RandomEyes3D only = single.AddComponent<RandomEyes3D>();
@@ -77,7 +77,7 @@ public class SalsaActionsTests
     }
 
     [Fact]
-    public void S3_CustomShapeActionsByNameOrIndexGoToCustomInstancesAmongSeveral()
+    public void CustomShapeActionsByNameOrIndexGoToCustomInstancesAmongSeveral()
     {
         GameObject both = new GameObject("both");
         RandomEyes3D eyes = both.AddComponent<RandomEyes3D>();
@@ -120,7 +120,7 @@ public class SalsaActionsTests
     }
 
     [Fact]
-    public void S4_LookSwitchSendsTheFirstMatchOnlyAndNothingOnNoMatchOrNone()
+    public void LookSwitchSendsTheFirstMatchOnlyAndNothingOnNoMatchOrNone()
     {
         Assert.Equal(new[] { "left" }, LookSwitch((int)RandomEyesLook.Position.Left, false, out _).EventsSent);
         Assert.Empty(LookSwitch((int)RandomEyesLook.Position.Right, false, out _).EventsSent);
@@ -140,7 +140,7 @@ public class SalsaActionsTests
     }
 
     [Fact]
-    public void S4_ConvertGivesTheNameOrTheNumberAndEveryFrameKeepsItRunning()
+    public void ConvertGivesTheNameOrTheNumberAndEveryFrameKeepsItRunning()
     {
         Fsm fsm = new Fsm(new GameObject());
         RandomEyesConvertLookPositionToString convert = fsm.AddAction(new RandomEyesConvertLookPositionToString());
@@ -159,7 +159,7 @@ public class SalsaActionsTests
     }
 
     [Fact]
-    public void S5_Salsa2dPlayAndPauseDriveTheAudio()
+    public void Salsa2dPlayAndPauseDriveTheAudio()
     {
         GameObject go = new GameObject("talker");
         go.AddComponent<Salsa2D>();

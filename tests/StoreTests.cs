@@ -50,7 +50,7 @@ public class StoreTests
     }
 
     [Fact]
-    public void A8_AStoreLinkOpensTheStoreScreenWithTheAppsDetails()
+    public void AStoreLinkOpensTheStoreScreenWithTheAppsDetails()
     {
         int icons = server.Received("/img/48x48.png").Length;
         GameObject store = OpenStoreFromAnAd();
@@ -96,7 +96,7 @@ public class StoreTests
     }
 
     [Fact]
-    public void A9_GazeButtonsTurnThePlanesCloseTheStoreAndInstall()
+    public void GazeButtonsTurnThePlanesCloseTheStoreAndInstall()
     {
         GameObject store = OpenStoreFromAnAd();
         Transform eye = Camera.main.transform;
@@ -130,7 +130,7 @@ public class StoreTests
     }
 
     [Fact]
-    public void A10_TheWebViewZoomsBetweenItsLimitsAndClosesOnAGaze()
+    public void TheWebViewZoomsBetweenItsLimitsAndClosesOnAGaze()
     {
         screens.DisplayiOSWebview(server.BaseUrl + "landing/page");
         GameObject webview = screens.webviewShown;

@@ -23,7 +23,7 @@ public class VideoAdsTests
     static string InLineVast() { return new System.Net.Http.HttpClient().GetStringAsync(server.BaseUrl + "vast/inline").Result; }
 
     [Fact]
-    public void A5_AVideoUnitPlaysWhileViewablePausesWhenNotAndAClickOpensTheLandingPage()
+    public void AVideoUnitPlaysWhileViewablePausesWhenNotAndAClickOpensTheLandingPage()
     {
         AdsScript unit = AdsScene.Unit("Video", AdsScript.AdType.In_App_Video, new Vector3(0, 0, 5));
         VideoPlayer player = unit.transform.Find("Background").GetComponent<VideoPlayer>();
@@ -54,7 +54,7 @@ public class VideoAdsTests
     }
 
     [Fact]
-    public void A6_AnInterstitialLoadsOnTheMainThreadPlaysItsDownloadTakesAClickAndIsDismissedAtItsEnd()
+    public void AnInterstitialLoadsOnTheMainThreadPlaysItsDownloadTakesAClickAndIsDismissedAtItsEnd()
     {
         var calls = new List<string>();
         int mainThread = Thread.CurrentThread.ManagedThreadId;
