@@ -27,7 +27,10 @@ public class StoreTests
         {
             open();
             Assert.True(AdsScene.RunUntil(() => screens.playStoreShown != null));
+            // The gaze starts straight ahead, so while a slow download keeps the screen loading, the
+            // last gaze cannot press a button of the fresh copy.
             Camera.main.transform.position = Vector3.zero;
+            Camera.main.transform.eulerAngles = Vector3.zero;
             GameObject store = screens.playStoreShown;
             Assert.True(AdsScene.RunUntil(() => Find(store, "Plane5").transform.childCount == 5 && Shown(store, "Plane4/Review4/ReviewIcon")
                 && Find(store, "Plane4/Review4/ReviewIcon").GetComponent<Renderer>().material.mainTexture != null));
